@@ -8,7 +8,7 @@
  * indented when it is JSON. All state is static and lives for the whole process.
  */
 using AutoCopyCommon;
-using AutoCopyCommon.Contracts;
+using ApiCommands = AutoCopyCommon.ComandiBackend;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -55,7 +55,7 @@ internal sealed class DevicesConfigResponse
 /// </summary>
 internal static class Program
 {
-    private const string Secret = "YOUR_SHARED_SECRET";
+    private const string Secret = "SECRET_KEY_PLACEHOLDER";
     private const string ViewCommand = "view";
     private const string ListCommand = "list";
     private const string HelpCommand = "help";

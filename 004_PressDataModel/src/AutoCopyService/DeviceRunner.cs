@@ -98,7 +98,7 @@ namespace AutoCopyService
                     var device = config.TryGetDevice(ip);
                     if (device == null)
                     {
-                        status.UpdateStatus(ip, StatoDispositivo.Nonempty);
+                        status.UpdateStatus(ip, StatoDispositivo.Disabled);
                         await Task.Delay(2000, token);
                         continue;
                     }
@@ -110,15 +110,15 @@ namespace AutoCopyService
                         // refreshes every 60 seconds, not every 10.
                         pingTimer.Restart();
                         bool ok = BackendTools.PingHost(device.Ip.ToString());
-                        status.UpdateStatus(device.Ip, ok ? StatoDispositivo.Online : StatoDispositivo.Offline);
+                        status.UpdateStatus(device.Ip, ok ? StatoDispositivo.OnLine : StatoDispositivo.NotReachable);
                     }
 
                     // se non enabled -> resta qui
                     if (!device.Enabled)
                     {
                         // Disabled devices are still pinged above, but their status is overwritten
-                        // with Nonempty on the same pass.
-                        status.UpdateStatus(device.Ip, StatoDispositivo.Nonempty);
+                        // with Disabled on the same pass.
+                        status.UpdateStatus(device.Ip, StatoDispositivo.Disabled);
                         await Task.Delay(2000, token);
                         continue;
                     }
@@ -134,7 +134,7 @@ namespace AutoCopyService
                     var currentState = status.GetDeviceState(device.Ip);
 
                     // TRANSFER (una sola volta per state Online)
-                    if (currentState == StatoDispositivo.Online)
+                    if (currentState == StatoDispositivo.OnLine)
                     {
                         // The semaphore is shared by every runner, so its count caps how many
                         // devices copy at once. If the token is cancelled while waiting, no slot
@@ -145,7 +145,7 @@ namespace AutoCopyService
                             // Settings are re-read for each transfer, so changes take effect on
                             // the next copy.
                             var settings = config.GetRawConfig();
-                            status.UpdateStatus(device.Ip, StatoDispositivo.Transferring);
+                            status.UpdateStatus(device.Ip, StatoDispositivo.Working);
 
                             if (timeSyncTimer.Elapsed >= timeSyncInterval)
                             {
@@ -169,7 +169,7 @@ namespace AutoCopyService
 
                             // Status goes back to Online, so the next pass copies again unless a
                             // ping has marked the device Offline in the meantime.
-                            status.UpdateStatus(device.Ip, StatoDispositivo.Online);
+                            status.UpdateStatus(device.Ip, StatoDispositivo.OnLine);
                         }
                         finally
                         {
@@ -185,7 +185,7 @@ namespace AutoCopyService
             catch (OperationCanceledException)
             {
                 // stop normale
-                status.UpdateStatus(ip, StatoDispositivo.Nonempty);
+                status.UpdateStatus(ip, StatoDispositivo.Disabled);
             }
             catch (Exception ex)
             {

@@ -58,8 +58,8 @@ namespace AutoCopyService
 					if (device.IpAddress.Equals(ip))
 						return device.Status;
 				}
-				// An unknown address reports KO without adding an entry.
-				return StatoDispositivo.KO;
+				// An unknown address reports NotFound without adding an entry.
+				return StatoDispositivo.NotFound;
 			}
 		}
 

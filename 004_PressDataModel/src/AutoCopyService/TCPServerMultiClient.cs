@@ -185,6 +185,7 @@ namespace AutoCopyService
 
                 switch (command)
                 {
+                    case "status":
                     case "getstatus":
                         // This reply has no status field; it carries only the Worker's current
                         // BackendStatus.

@@ -1,7 +1,7 @@
 /*
  * Hosts the backend as a background service that owns the config, status and persistent-state
  * managers, starts the TCP control server and keeps one DeviceRunner per configured device IP. Two
- * flags, isAwake and isRunning, define the Standby, Awake and Transfer states that BackendStatus
+ * flags, isAwake and isRunning, define the Standby, Ready and Running states that BackendStatus
  * reports, and the control commands call StartTransfer, StopTransfer, Wake and EnterStandby to
  * move between them. A two-second loop rebuilds the runner set after the config signals a device
  * change and occasionally deletes old temp files. All runners share one two-slot semaphore and
@@ -31,10 +31,10 @@ public class Worker : BackgroundService
     internal PersistentStateManager persistentState { get; private set; }
 
     /// <summary>
-    /// Starts as Awake even though both flags are false, and ExecuteAsync replaces it through
+    /// Starts as Ready even though both flags are false, and ExecuteAsync replaces it through
     /// StartTransfer or EnterStandby.
     /// </summary>
-    internal BackendState BackendStatus { get; private set; } = BackendState.Awake;
+    internal BackendState BackendStatus { get; private set; } = BackendState.Ready;
     /// <summary>
     /// Stored so that StartRunners, which is called from TCP client tasks that have no host token,
     /// can pass the service token to runners; it stays default until ExecuteAsync runs.
@@ -132,7 +132,7 @@ public class Worker : BackgroundService
         else
         {
             // With both flags false, EnterStandby only refreshes BackendStatus, which turns the
-            // initial Awake into Standby.
+            // initial Ready into Standby.
             EnterStandby();  // modalità standby
         }
 
@@ -233,14 +233,14 @@ public class Worker : BackgroundService
     /// </summary>
     private void UpdateBackendStatus()
     {
-        // Transfer takes priority: running always reports Transfer whatever isAwake says.
+        // Transfer takes priority: running always reports Running whatever isAwake says.
         if (isRunning)
         {
-            BackendStatus = BackendState.Transfer;
+            BackendStatus = BackendState.Running;
             return;
         }
 
-        BackendStatus = isAwake ? BackendState.Awake : BackendState.Standby;
+        BackendStatus = isAwake ? BackendState.Ready : BackendState.Standby;
     }
 
     /// <summary>

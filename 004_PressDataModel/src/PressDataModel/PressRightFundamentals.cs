@@ -4,7 +4,7 @@
  * values. The position, force and general code lists are separate numberings, so the same id can
  * mean different units in each.
  */
-using Fundamental;
+using static PressDataModel.Fundamental;
 using System.Runtime.CompilerServices;
 using System.Text;
 

@@ -8,7 +8,7 @@
  * positive.
  */
 using System;
-using PressDataModel.ParameterModel;
+using ParameterModel;
 using System.Collections.Generic;
 
 namespace PressDataModel

@@ -39,11 +39,11 @@ namespace PressDataModel
             // type throws InvalidCastException.
             return new ParameterModel.Parameter(
                 name: name,
-                bytePosition: address,
-                bitPosition: bitPosition,
-                getter: buffer => ConvertBufferToRejectedOptions(buffer, address, bitPosition),
-                setter: (val, buffer) => ConvertRejectedOptionsToBuffer((RejectedOptions)val, buffer, address, bitPosition),
-                t: 16
+                bitCount: 16,
+                address: address,
+                convertFromBuffer: buffer => ConvertBufferToRejectedOptions(buffer, address, bitPosition),
+                convertToBuffer: (val, buffer) => ConvertRejectedOptionsToBuffer((RejectedOptions)val, buffer, address, bitPosition),
+                firstBit: bitPosition
             );
         }
 

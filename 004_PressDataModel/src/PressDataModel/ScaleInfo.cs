@@ -4,7 +4,7 @@
  * these factors when it registers header fields and when it decodes points.
  */
 using System;
-using Fundamental;
+using static PressDataModel.Fundamental;
 
 namespace PressDataModel {
     public class ScaleInfo
