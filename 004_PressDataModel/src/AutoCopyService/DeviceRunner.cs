@@ -154,18 +154,30 @@ namespace AutoCopyService
                             }
 
                             transferCts = CancellationTokenSource.CreateLinkedTokenSource(token);
+                            List<FileTransferResult> results;
                             try
                             {
                                 // If the copy throws, the exception leaves the loop. An
                                 // OperationCanceledException ends the runner as a normal stop, and
                                 // any other exception ends it with Error.
-                                ftpService.CopyFilesFromDevice(device, settings, transferCts.Token);
+                                results = ftpService.CopyFilesFromDevice(device, settings, transferCts.Token);
                             }
                             finally
                             {
                                 transferCts.Dispose();
                                 transferCts = null;
                             }
+
+                            // The pass is recorded on the device's status: files copied in it, the
+                            // running total and the last file copied.
+                            var copied = results.Where(r => r.Success).ToList();
+                            status.UpdateStatus(device.Ip, s =>
+                            {
+                                s.LastCycleFilesCopied = copied.Count;
+                                s.TotalFilesCopied += copied.Count;
+                                if (copied.Count > 0)
+                                    s.LastFileCopied = copied[^1].FileName;
+                            });
 
                             // Status goes back to Online, so the next pass copies again unless a
                             // ping has marked the device Offline in the meantime.

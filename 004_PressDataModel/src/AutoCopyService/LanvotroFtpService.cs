@@ -109,8 +109,8 @@ namespace AutoCopyService
                             continue;
 
                         // Each file is handled on its own; a false return for one file does not
-                        // stop the loop.
-                        CopyFile(info, device, settings, ftp);
+                        // stop the loop, and is recorded as a failed entry.
+                        result.Add(new FileTransferResult { FileName = info.FileName, Success = CopyFile(info, device, settings, ftp) });
                     }
 
 

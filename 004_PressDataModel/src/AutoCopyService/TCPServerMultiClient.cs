@@ -515,6 +515,8 @@ namespace AutoCopyService
                     Folder = device.Folder,      // ← ConfigManager
                     Ip = device.Ip.ToString(),      // ← ConfigManager
                     Status = deviceStatus.Status,   // ← StatusManager
+                    TotalFilesCopied = deviceStatus.TotalFilesCopied,
+                    LastFileCopied = deviceStatus.LastFileCopied,
                 };
 
                 viewModels.Add(vm);
