@@ -646,7 +646,7 @@ namespace CallaNo
             newbuffer = new byte[size2];
 
             Array.Copy(buffer, start + FileInfo.Size, newbuffer, 0, size2);
-            Job.AssignBuffer(0, newbuffer); // tells firmware version
+            Job.AssignBuffer(BitConverter.ToUInt16(newbuffer, 0), newbuffer); // JobSelectIndex, at 0, is the job number
             // The returned size counts header plus data from start, which is what lets
             // AssignBufferPrv find the next block.
             size = FileInfo.Size + size2;

@@ -12,6 +12,9 @@ namespace PressDataModel
 {
     public static class PressRightFundamentals
     {
+        // .NET offers code page 1252 only once the code-pages provider is registered.
+        static PressRightFundamentals() => Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+
         /// <summary>
         /// Takes the length from the byte at start, limited to lenmax; under ASCII, bytes above 127
         /// decode as '?'. The buffer's end is not checked, so a length that runs past it makes
@@ -28,7 +31,7 @@ namespace PressDataModel
         }
 
         /// <summary>
-        /// Encodes with code page 1252, which must be available to Encoding.GetEncoding, keeps at
+        /// Encodes with code page 1252, made available by the static constructor, keeps at
         /// most lenmax bytes and writes the length byte first. The buffer must hold start + len + 1
         /// bytes, or the writes throw IndexOutOfRangeException.
         /// </summary>

@@ -16,7 +16,7 @@ namespace PressDataModel
     public class PressRightJob : IJob
     {
         /// <summary>
-        /// Prefix for job code parameter names; Get/SetCodiceLavoro append a 1-based number to it.
+        /// Prefix for job code parameter names; Get/SetCodiceLavoro append the 0-based index to it.
         /// </summary>
         public const string NomeBaseCodiceLavoro = "JobCode";
 
@@ -51,11 +51,11 @@ namespace PressDataModel
         public ushort CycleTime             { get => Parameters.GetUInt16("CycleTime"); set => Parameters.SetValue("CycleTime", value); }
         public byte SerialNumberTrimStart   { get => Parameters.GetUInt8("SerialNumberTrimStart"); set => Parameters.SetValue("SerialNumberTrimStart", value); }
         public byte SerialNumberTrimLength  { get => Parameters.GetUInt8("SerialNumberTrimLength"); set => Parameters.SetValue("SerialNumberTrimLength", value); }
-        public int ToolCyclesUsed           { get => Parameters.GetInt32("ToolCyclesUsed"); set => Parameters.SetValue("ToolCyclesUsed", value); }
+        public int ToolCyclesUsed           { get => Parameters.GetInt32("ToolCyclesUsed"); set => Parameters.SetValue("ToolCyclesUsed", (uint)value); }
         public ushort EnabledPhases         { get => Parameters.GetUInt16("EnabledPhases"); set => Parameters.SetValue("EnabledPhases", value); }
         public byte SelfTestJobNum          { get => Parameters.GetUInt8("SelfTestJobNum"); set => Parameters.SetValue("SelfTestJobNum", value); }
         public ushort SpecialRejectCount    { get => Parameters.GetUInt16("SpecialRejectCount"); set => Parameters.SetValue("SpecialRejectCount", value); }
-        public int GoodPieceCount           { get => Parameters.GetInt32("GoodPieceCount"); set => Parameters.SetValue("GoodPieceCount", value); }
+        public int GoodPieceCount           { get => Parameters.GetInt32("GoodPieceCount"); set => Parameters.SetValue("GoodPieceCount", (uint)value); }
         public ushort RejectCount           { get => Parameters.GetUInt16("RejectCount"); set => Parameters.SetValue("RejectCount", value); }
         public DateTime LastModified        { get => Parameters.GetDateTime("LastModified"); set => Parameters.SetValue("LastModified", value); }
         public ushort MaxRejectCount        { get => Parameters.GetUInt16("MaxRejectCount"); set => Parameters.SetValue("MaxRejectCount", value); }
@@ -84,30 +84,27 @@ namespace PressDataModel
         public ushort offsetIDutenteXX => Parameters.GetUInt16("offsetIDutenteXX");
 
         /// <summary>
-        /// Converts a 0-based index to a 1-based key, so index 0 reads "JobCode1".
+        /// Uses the 0-based index as the key's number, so index 0 reads "JobCode0".
         /// </summary>
         public string GetCodiceLavoro(int index)
         {
-            int n = index + 1;
-            return this.Parameters.GetString(NomeBaseCodiceLavoro + n.ToString());
+            return this.Parameters.GetString(NomeBaseCodiceLavoro + index.ToString());
         }
 
         /// <summary>
-        /// Uses the same 0-based to 1-based key mapping as GetCodiceLavoro, so index 2 writes
-        /// "JobCode3".
+        /// Uses the same key mapping as GetCodiceLavoro, so index 2 writes "JobCode2".
         /// </summary>
         public void SetCodiceLavoro(int index, string val)
         {
-            int n = index + 1;
-            this.Parameters.SetValue(NomeBaseCodiceLavoro + n.ToString(), val);
+            this.Parameters.SetValue(NomeBaseCodiceLavoro + index.ToString(), val);
         }
 
         public ParameterCollection Parameters { get; }
 
         #endregion
         /// <summary>
-        /// Job number given to AssignBuffer; a positive value is what marks the job as valid, and
-        /// InvalidateJob resets it to 0.
+        /// Job number given to AssignBuffer, or the JobSelectIndex of a text section; a positive
+        /// value is what marks the job as valid, and InvalidateJob resets it to 0.
         /// </summary>
         public int Number { get; private set; }
 
@@ -115,7 +112,8 @@ namespace PressDataModel
 
         /// <summary>
         /// Builds a job from a section of saved name/value strings; no firmware or scale info is
-        /// stored and no phases are created.
+        /// stored and no phases are created. The job takes its number from JobSelectIndex (or
+        /// JobNumber) in the section.
         /// </summary>
         public PressRightJob( Dictionary<string, string> valoriSezione ) {
               
@@ -123,6 +121,7 @@ namespace PressDataModel
             // Passes the table of older names for each current parameter name, such as Nome and
             // NomeLavoro for JobName.
             this.Parameters = new ParameterCollection(valoriSezione, this.CreaListaVecchiNomi());
+            this.Number = this.JobSelectIndex;
         }
 
         public PressRightJob(PressRightFirmwareInfo firmwareInfo, ScaleInfo scaleInfo, string deviceName)
@@ -203,7 +202,7 @@ namespace PressDataModel
             this.Parameters.Add(ParameterTypes.Boolean("JobOptionTestCycle", 42, 3));           // bit3 di AskK     4242
             this.Parameters.Add(ParameterTypes.Boolean("JobOptionSpecialJob", 42, 7));          // bit7 di JobSecondaryOptions      4242
             this.Parameters.Add(ParameterTypes.UInt24("MaxGoodCount", 43));                     // KoMaxL           4243
-            this.Parameters.Add(ParameterTypes.UInt8("SelfTestJobNum", 46));                    // SelfTestJobL     4246
+            this.Parameters.Add(ParameterTypes.UInt8("SelfTestJob", 46));                       // SelfTestJobL     4246
             this.Parameters.Add(ParameterTypes.UInt8("JobTool1", 47));                          // JobTool1L        4247
             this.Parameters.Add(ParameterTypes.UInt8("JobTool2", 48));                          // JobTool2L        4248
             this.Parameters.Add(ParameterTypes.UInt8("JobTool3", 49));                          // JobTool3L        4249

@@ -158,9 +158,9 @@ namespace PressDataModel
             get => Parameters.GetScaledValue("ContactPositionLimitMax");
             set => Parameters.SetValue("ContactPositionLimitMax", value);
         }
-        public ushort StartDelay
+        public double StartDelay
         {
-            get => Parameters.GetUInt16("StartDelay");
+            get => Parameters.GetScaledValue("StartDelay");
             set => Parameters.SetValue("StartDelay", value);
         }
         /// <summary>
@@ -177,19 +177,19 @@ namespace PressDataModel
             get => Parameters.GetUInt16("SpeedLimitMax");
             set => Parameters.SetValue("SpeedLimitMax", value);
         }
-        public ushort AuxiliaryStopValue
+        public double AuxiliaryStopValue
         {
-            get => Parameters.GetUInt16("AuxiliaryStopValue");
+            get => Parameters.GetScaledValue("AuxiliaryStopValue");
             set => Parameters.SetValue("AuxiliaryStopValue", value);
         }
-        public ushort AuxiliaryLimitMin
+        public double AuxiliaryLimitMin
         {
-            get => Parameters.GetUInt16("AuxiliaryLimitMin");
+            get => Parameters.GetScaledValue("AuxiliaryLimitMin");
             set => Parameters.SetValue("AuxiliaryLimitMin", value);
         }
-        public ushort AuxiliaryLimitMax
+        public double AuxiliaryLimitMax
         {
-            get => Parameters.GetUInt16("AuxiliaryLimitMax");
+            get => Parameters.GetScaledValue("AuxiliaryLimitMax");
             set => Parameters.SetValue("AuxiliaryLimitMax", value);
         }
         /// <summary>
@@ -323,9 +323,9 @@ namespace PressDataModel
         }
 
 
-        public ushort StopDelay
+        public double StopDelay
         {
-            get => Parameters.GetUInt16("StopDelay");
+            get => Parameters.GetScaledValue("StopDelay");
             set => Parameters.SetValue("StopDelay", value);
         }
 
@@ -361,20 +361,20 @@ namespace PressDataModel
         /// 12-byte block present from 0x3E. XAxisMax uses the position scale, while YAxisMax and
         /// ToolWeight use the force scale.
         /// </summary>
-        public ushort XAxisMax
+        public double XAxisMax
         {
-            get => Parameters.GetUInt16("XAxisMax");
+            get => Parameters.GetScaledValue("XAxisMax");
             set => Parameters.SetValue("XAxisMax", value);
         }
-        public ushort YAxisMax
+        public double YAxisMax
         {
-            get => Parameters.GetUInt16("YAxisMax");
+            get => Parameters.GetScaledValue("YAxisMax");
             set => Parameters.SetValue("YAxisMax", value);
         }
 
-        public ushort ToolWeight
+        public double ToolWeight
         {
-            get => Parameters.GetUInt16("ToolWeight");
+            get => Parameters.GetScaledValue("ToolWeight");
             set => Parameters.SetValue("ToolWeight", value);
         }
 
@@ -399,9 +399,9 @@ namespace PressDataModel
             set => Parameters.SetValue("ChannelsOff", value);
         }
 
-        public ushort ForceFeedbackGain
+        public double ForceFeedbackGain
         {
-            get => Parameters.GetUInt16("ForceFeedbackGain");
+            get => Parameters.GetScaledValue("ForceFeedbackGain");
             set => Parameters.SetValue("ForceFeedbackGain", value);
         }
 

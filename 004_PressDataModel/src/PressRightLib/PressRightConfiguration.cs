@@ -269,7 +269,7 @@ namespace PressRightLib
                 this.Parameters.Add(ParameterTypes.Boolean("ManualPress", 101, 0));
             }
             this.Parameters.Add(ParameterTypes.Boolean("NoRejectWithoutForce", 101, 2));
-            this.Parameters.Add(ParameterTypes.Boolean("AutoSavingEnabledByDefault ", 101, 3));
+            this.Parameters.Add(ParameterTypes.Boolean("AutoSavingEnabledByDefault", 101, 3));
             this.Parameters.Add(ParameterTypes.Boolean("ForceSetPoint", 101, 4));
             this.Parameters.Add(ParameterTypes.Boolean("SaveEachPhase", 101, 5));
             this.Parameters.Add(ParameterTypes.Boolean("InvertPositions", 101, 6));
@@ -365,7 +365,7 @@ namespace PressRightLib
             // Byte 244 uses bits 0, 1, 2, 4, 6 and 7; bits 3 and 5 have no name here.
             this.Parameters.Add(ParameterTypes.Boolean("NoAutoPhases", 244, 0));
             this.Parameters.Add(ParameterTypes.Boolean("IgnorePhaseKo", 244, 1));
-            this.Parameters.Add(ParameterTypes.Boolean("RetryPhase ", 244, 2));
+            this.Parameters.Add(ParameterTypes.Boolean("RetryPhase", 244, 2));
             this.Parameters.Add(ParameterTypes.Boolean("InternalLoadCell1", 244, 4));
             this.Parameters.Add(ParameterTypes.Boolean("LowForceLoadCell", 244, 6));
             this.Parameters.Add(ParameterTypes.Boolean("AutoLoadCellSelection", 244, 7));
@@ -952,7 +952,7 @@ namespace PressRightLib
             aliases["UnitForce"] = new string[] { "UMFORZA" };
             aliases["DecimalsLowForce"] = new string[] { "LoadCell2Decimals", "LOADCELL2DECIMALS" };
             aliases["UnitLowForce"] = new string[] { "LoadCell2Unit", "LOADCELL2UNIT" };
-            aliases["DecimaliQuota"] = new string[] { "NumDecimalsQuota", "NUMDECIMALIQUOTA" };
+            aliases["DecimalsPosition"] = new string[] { "NumDecimalsQuota", "NUMDECIMALIQUOTA" };
             aliases["UnitPosition"] = new string[] { "UnitQuota", "UMQUOTA" };
             aliases["DecimalsProbe"] = new string[] { "NumDecimalsSuppl", "NUMDECIMALISUPPL" };
             aliases["UnitProbe"] = new string[] { "UnitSuppl", "UMSUPPL" };
@@ -974,7 +974,7 @@ namespace PressRightLib
             aliases["AutoSavingEnabledByDefault"] = new string[] { "opstH_SALVA_DFLT" };
             aliases["SaveEachPhase"] = new string[] { "opstH_SALVAogniFASE" };
             aliases["ForceSetPoint"] = new string[] { "opstH_SETPOINTFORZA" };
-            aliases["InvertQuotas"] = new string[] { "opstH_INVERTIQUOTE" };
+            aliases["InvertPositions"] = new string[] { "opstH_INVERTIQUOTE" };
             aliases["UseRelativePosByDefault"] = new string[] { "opstH_QUOTEREL_DFLT" };
             aliases["SupplAnalog"] = new string[] { "sesuANALOGICO" };
             aliases["AdcForJoystickOrPressure"] = new string[] { "opzsup_JOYSTICK" };
