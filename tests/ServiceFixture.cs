@@ -23,13 +23,16 @@ public sealed class ServiceFixture : IDisposable
     public Worker Worker { get; }
     private readonly CancellationTokenSource cts = new();
     private readonly AutoCopyTcpClient client = new(Secret);
+    // The machine's own service files, put back when the tests end.
+    private readonly string[] files = [Path.Combine(BackendTools.GetAppDataDir(), "config.json"), Path.Combine(BackendTools.GetAppDataDir(), "persistent-state.json")];
+    private readonly Dictionary<string, string?> saved;
 
     public ServiceFixture()
     {
-        var appDir = BackendTools.GetAppDataDir();
-        Directory.CreateDirectory(appDir);
-        File.WriteAllText(Path.Combine(appDir, "config.json"), $"{{\"TcpControlPort\":{Port},\"ScanTime\":1,\"MoveFiles\":false}}");
-        File.Delete(Path.Combine(appDir, "persistent-state.json"));
+        Directory.CreateDirectory(BackendTools.GetAppDataDir());
+        saved = files.ToDictionary(f => f, f => File.Exists(f) ? File.ReadAllText(f) : null);
+        File.WriteAllText(files[0], $"{{\"TcpControlPort\":{Port},\"ScanTime\":1,\"MoveFiles\":false}}");
+        File.Delete(files[1]);
 
         Worker = new Worker(NullLogger<Worker>.Instance);
         Worker.StartAsync(cts.Token).Wait();
@@ -60,6 +63,13 @@ public sealed class ServiceFixture : IDisposable
         Worker.StopAsync(CancellationToken.None).Wait();
         cts.Cancel();
         Thread.Sleep(300);
+        foreach (var (file, text) in saved)
+        {
+            if (text == null)
+                File.Delete(file);
+            else
+                File.WriteAllText(file, text);
+        }
     }
 }
 
