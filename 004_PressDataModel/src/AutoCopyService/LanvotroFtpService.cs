@@ -108,8 +108,8 @@ namespace AutoCopyService
                         if (!info.valid)
                             continue;
 
-                        // Each file is handled on its own; a false return for one file does not
-                        // stop the loop, and is recorded as a failed entry.
+                        // Each file is handled on its own; a false return for one file (skipped
+                        // or failed) does not stop the loop, and every outcome is recorded.
                         result.Add(new FileTransferResult { FileName = info.FileName, Success = CopyFile(info, device, settings, ftp) });
                     }
 
