@@ -1,4 +1,6 @@
+using System.Globalization;
 using CallaNo;
+using ParameterModel;
 using PressDataModel;
 using PressRightLib;
 
@@ -44,6 +46,9 @@ public class PressDataModelTests
         Assert.Equal($"Phase{enabled}", file.Job.GetFase(enabled).PhaseName);
         Assert.Equal(20, file.Job.GetFase(enabled).StopForce);
         Assert.Equal(name.EndsWith(".prv") ? 1 : 0, file.Curves?.Count ?? 0);
+
+        Assert.True(file.Job.AssignBuffer(file.Job.Number, file.Job.Parameters.GetBuffer()));
+        Assert.Equal(phases, file.Job.PhaseCount);
     }
 
     [Fact]
@@ -53,6 +58,7 @@ public class PressDataModelTests
 
         Assert.Equal("P-123", curve.MultiChannel.PartNumber);
         Assert.Equal("ORD-42", curve.MultiChannel.OrderName);
+        Assert.Equal(1000, curve.MultiChannel.Frequenza);
         Assert.Equal(new[] { "(0,0)", "(1.5,10)", "(3.25,25.5)", "(4.25,-2)" },
             Enumerable.Range(0, curve.Size).Select(i => curve.GetPoint(i).ToString()));
     }
@@ -62,7 +68,8 @@ public class PressDataModelTests
     [InlineData("export_multi.prv", 2)]
     public void TextExport_LoadsStationsPhasesAndCurves(string name, int stations)
     {
-        var file = Load(name);
+        var file = Load("sample.prv");
+        file.CaricaSingoloFile(Data(name));
 
         Assert.Equal(stations, file.StationCount);
         for (int s = 0; s < stations; s++)
@@ -87,6 +94,7 @@ public class PressDataModelTests
         Assert.Equal("Line7", cfg.DeviceName);
         Assert.Equal(1, cfg.Parameters.GetUInt8("DecimalsForce"));
         Assert.Equal(123456u, cfg.Parameters.GetUInt32("CycleCounter"));
+        Assert.Equal((10, 1000), (cfg.ScaleInfo.ScaleForce, cfg.ScaleInfo.ScalePosition));
     }
 
     [Fact]
@@ -163,15 +171,18 @@ public class PressDataModelTests
                     phase.XAxisMax, phase.YAxisMax, phase.ToolWeight, phase.ForceFeedbackGain });
     }
 
-    [Fact]
-    public void CheckPointAndRejectOptions_RoundTripTextForms()
+    [Theory]
+    [InlineData("4, 1.5, 20, 30", "4,1.5,20,30")]
+    [InlineData("2, 1.5, 20, 30", "2,1.5,20,30")]
+    [InlineData("6, 1.5, 20, 30, 4", "6,1.5,20,30,4")]
+    public void CheckPointAndRejectOptions_RoundTripTextForms(string text, string expected)
     {
         var phase = Load("sample.prv").Job.GetFase(1);
 
-        phase.CheckPoint1 = CheckPointData.FromString("4, 1.5, 20, 30");
+        phase.CheckPoint1 = CheckPointData.FromString(text);
         phase.OptionsRejectedForceHigh = RejectedOptions.FromString("1,0,0,1");
 
-        Assert.Equal("4,1.5,20,30", phase.GetCheckPoint(0).ToString());
+        Assert.Equal(expected, phase.GetCheckPoint(0).ToString());
         Assert.Equal("1, 0, 0, 1", phase.OptionsRejectedForceHigh.ToString());
     }
 
@@ -242,6 +253,10 @@ public class PressDataModelTests
         Assert.False(job.PhaseEnabled(2));
         Assert.Equal(repetitions, job.PhaseRepetitionCount(1));
         Assert.True(job.ChannelEnabled(1, 1));
+
+        job.GetFase(1).ChannelsOff = 1;
+        Assert.False(job.ChannelEnabled(1, 1));
+        Assert.True(job.ChannelEnabled(1, 2));
     }
 
     [Fact]
@@ -260,12 +275,41 @@ public class PressDataModelTests
     }
 
     [Fact]
-    public void WriteStringToBuffer_EncodesCodePage1252()
+    public void StringBuffer_RoundTripsCodePage1252()
     {
         var buffer = new byte[8];
 
         PressRightFundamentals.WriteStringToBuffer("€5", buffer, 0, 6);
 
         Assert.Equal(new byte[] { 2, 0x80, (byte)'5' }, buffer[..3]);
+        Assert.Equal("€5", PressRightFundamentals.DecodeStringFromBuffer(buffer, 0, 6));
+    }
+
+    enum Mode : byte { Off, On }
+
+    [Fact]
+    public void Parameters_ReadBackEnumsDatesAndDecimalsInBothModes()
+    {
+        var binary = new ParameterCollection(null, null) { ParameterTypes.EnumParam<Mode>("Mode", 0) };
+        binary.AssignBuffer([1]);
+        Assert.Equal(Mode.On, binary.GetEnum<Mode>("Mode"));
+
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("it-IT");
+        try
+        {
+            var text = new ParameterCollection(new Dictionary<string, string>(), null);
+            text.SetValue("Mode", Mode.On);
+            text.SetValue("Weight", 1.5);
+            text.SetValue("Saved", new DateTime(2026, 3, 15, 10, 20, 30));
+
+            Assert.Equal(Mode.On, text.GetEnum<Mode>("Mode"));
+            Assert.Equal(1.5, text.GetScaledValue("Weight"));
+            Assert.Equal(new DateTime(2026, 3, 15, 10, 20, 30), text.GetDateTime("Saved"));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 }

@@ -308,6 +308,7 @@ namespace CallaNo
             {
 
                 stationJob = new List<PressRightJob>();
+                Curves = null;
 
                 int iStation = 0;
                 // A do-while, so a file with no station count still yields one job. With 2
@@ -702,6 +703,7 @@ namespace CallaNo
                     // reset stato per nuova sezione
                     leggoPuntiInf = false;
                     leggoPuntiSup = false;
+                    leggoPuntiSingoli = false;
                     continue;
                 }
 

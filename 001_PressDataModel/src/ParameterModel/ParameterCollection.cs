@@ -465,7 +465,7 @@ namespace ParameterModel
             // so the Parameter stays tied to this instance even if added to another collection.
             return new Parameter(
                 name,
-                bitCount: maxLen,
+                bitCount: maxLen * 8,
                 address: address,
                 convertFromBuffer: (buffer) => ConvertBufferToStringDelegate(buffer, address, maxLen),
                 convertToBuffer: (val, buffer) => ConvertStringToBufferDelegate((string)val, buffer, address, maxLen),
@@ -544,12 +544,15 @@ namespace ParameterModel
             }
             else if (_text != null)
             {
-                // Stored under the canonical key with Convert.ToString, which uses the current
-                // culture and turns null into an empty string. An older entry under an alias
-                // remains, but reads try the canonical key first, so the new value is returned.
+                // Stored under the canonical key with Convert.ToString in the invariant culture, a
+                // date as yyyyMMdd_HHmmss, the forms the getters read back; null becomes an empty
+                // string. An older entry under an alias remains, but reads try the canonical key
+                // first, so the new value is returned.
                 var canonical = ResolveCanonicalName(paramName);
                 // converte valore in stringa e memorizza/aggiorna
-                _text[canonical] = Convert.ToString(value);
+                _text[canonical] = value is DateTime date
+                    ? date.ToString("yyyyMMdd_HHmmss", CultureInfo.InvariantCulture)
+                    : Convert.ToString(value, CultureInfo.InvariantCulture);
             }
             else
             {
@@ -588,7 +591,7 @@ namespace ParameterModel
         public double GetScaledValue(string paramName) => Convert.ToDouble(GetParameterValue(paramName), CultureInfo.InvariantCulture);
 
         // Custom
-        public T GetEnum<T>(string paramName) where T : Enum => (T)GetParameterValue(paramName);
+        public T GetEnum<T>(string paramName) where T : Enum => GetParameterValue(paramName) switch { string text => (T)Enum.Parse(typeof(T), text), var raw => (T)raw };
 
         // The "DateTimeFlatString" is not a PLCReadable.
         public DateTime GetDateTime(string paramName)

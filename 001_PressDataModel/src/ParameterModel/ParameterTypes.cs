@@ -372,11 +372,10 @@ namespace ParameterModel
             where T : Enum
         {
             int raw = buffer[address];
-            // Enum.IsDefined receives an int and throws ArgumentException when that type differs
-            // from the enum's underlying type, so T must be int-backed. A byte that matches no
-            // member returns default(T), the value 0, which looks the same as a real member with
-            // value 0.
-            if (!Enum.IsDefined(typeof(T), raw))
+            // Enum.IsDefined receives the byte as a T, so any underlying type works. A byte that
+            // matches no member returns default(T), the value 0, which looks the same as a real
+            // member with value 0.
+            if (!Enum.IsDefined(typeof(T), Enum.ToObject(typeof(T), raw)))
                 return default(T);
 
             return (T)Enum.ToObject(typeof(T), raw);
@@ -408,7 +407,7 @@ namespace ParameterModel
             // string makes GetBytes throw ArgumentNullException.
             return new Parameter(
                 names[0],
-                bitCount: maxLen,
+                bitCount: maxLen * 8,
                 address: address,
                 convertFromBuffer: (buffer) => ConvertBufferToString(buffer, address, maxLen),
                 convertToBuffer: (val, buffer) => ConvertStringToBuffer((string)val, buffer, address, maxLen),

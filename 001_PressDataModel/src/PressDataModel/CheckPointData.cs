@@ -199,8 +199,9 @@ namespace PressDataModel
                     break;
                 case CheckPointType.CP_PICCO:
                     //B0 -> type (it's already applied 0 -> 1)    B1..B2 -> Position B3..B4 -> Z B5..B6 -> force
-                    BitConverter.GetBytes((ushort)(data.ValA * scaleX)).CopyTo(buffer, address + 1);
+                    BitConverter.GetBytes((ushort)(data.ValA * scaleY)).CopyTo(buffer, address + 1);
                     BitConverter.GetBytes((ushort)(data.ValB * scaleX)).CopyTo(buffer, address + 3);
+                    BitConverter.GetBytes((ushort)(data.ValC * scaleX)).CopyTo(buffer, address + 5);
                     break;
                 case CheckPointType.CP_PENDEN:
                     //B0 -> type (it's already applied 0 -> 4)B1..B2 -> position B3..B4 -> force B5..B6 -> force derivative
@@ -222,10 +223,10 @@ namespace PressDataModel
                     break;
                 case CheckPointType.CP_STOP:
                     //B0 -> tipo (0 -> 7)  B1..B2 -> position B3..B4 -> Force B5..B6 -> Z B7..B8 -> pause time
-                    BitConverter.GetBytes((ushort)(data.ValA * scaleX)).CopyTo(buffer, address + 1);
-                    BitConverter.GetBytes((ushort)(data.ValB * scaleY)).CopyTo(buffer, address + 3);
-                    BitConverter.GetBytes((ushort)(data.ValC * scaleY)).CopyTo(buffer, address + 5);
-                    BitConverter.GetBytes((ushort)(data.ValD * scaleY)).CopyTo(buffer, address + 7);
+                    BitConverter.GetBytes((ushort)(data.ValA * scaleY)).CopyTo(buffer, address + 1);
+                    BitConverter.GetBytes((ushort)(data.ValB * scaleX)).CopyTo(buffer, address + 3);
+                    BitConverter.GetBytes((ushort)(data.ValC * scaleX)).CopyTo(buffer, address + 5);
+                    BitConverter.GetBytes((ushort)(data.ValD * scaleX)).CopyTo(buffer, address + 7);
                     break;
             }
         }

@@ -16,12 +16,12 @@ namespace PressDataModel
         public int size;  //Grandezza in byte dei byte basici delle curve
 
         public int numMaxCanaliOn;     //byte 4   “NumCanaliSampling” numero massimo di canali attivi, definisce anche il numero massimo di coppie di valori che compongono un punto della curva (più 1 per il tempo).
-        public int freqAcquire;       //byte 5
+        public int freqAcquire;       //byte  5w
         public int timeAcquire; //byte  7w
 
         /// <summary>
-        /// Reads bytes start..start+8: single bytes at offsets 0, 1, 4 and 5, and 16-bit words at
-        /// offsets 2 and 7 in BitConverter's host order; offset 6 is skipped.
+        /// Reads bytes start..start+8: single bytes at offsets 0, 1 and 4, and 16-bit words at
+        /// offsets 2, 5 and 7 in BitConverter's host order.
         /// </summary>
         public CurveBasicInfo(PressRightFirmwareInfo firmwareInfo, byte[] buffer, int start)
         {
@@ -29,7 +29,7 @@ namespace PressDataModel
             repetitionsCount = buffer[start + 1];
             DimCurveHead = BitConverter.ToUInt16(buffer, (start + 2));
             numMaxCanaliOn = buffer[start + 4];
-            freqAcquire = buffer[start + 5];
+            freqAcquire = BitConverter.ToUInt16(buffer, start + 5);
             timeAcquire = BitConverter.ToUInt16(buffer, start + 7);
             // A point takes 2 bytes plus 3 per channel, so 4 channels give 14 bytes per point.
             DimPunto = 2 + numMaxCanaliOn * 3;

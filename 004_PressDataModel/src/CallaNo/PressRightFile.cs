@@ -305,6 +305,7 @@ namespace CallaNo
             if (!isBackup)
             {
                 stationJob = new List<PressRightJob>();
+                Curves = null;
                 int station = 0;
                 // A do-while loop, so it runs once even with no station count. With
                 // NumeroStazioni=2 it reads LAVORO1 and OPZIONI1 for station 0, then LAVORO2 and
@@ -449,8 +450,8 @@ namespace CallaNo
                         sectionOfTheCurve.Parameters["Repetition"] = r.ToString();
                     }
 
-                    // Curves is created only when a curve section exists, so it stays null for a
-                    // text file without curves.
+                    // Curves, cleared above, is created only when a curve section exists, so it
+                    // stays null for a text file without curves.
                     if (this.Curves == null) this.Curves = new List<PressRightCurveSingleChanel>();
                     sectionOfTheCurve.AddSection(OPTIONSCurve);
                     // A curve from a text file always maps to channel 0 of its own multi-channel
@@ -709,7 +710,7 @@ namespace CallaNo
                     continue;
 
                 // A bracketed line starts a new section, even if it repeats an earlier name, and
-                // ends the limit point blocks.
+                // ends the point blocks.
                 if (line.StartsWith("[") && line.EndsWith("]"))
                 {
                     string name = line.Substring(1, line.Length - 2);
@@ -718,6 +719,7 @@ namespace CallaNo
                     sections.Add(currentSection);
                     readingPuntiInf = false;
                     readingPuntiSup = false;
+                    readingPunti = false;
                 }
                 else
                 {

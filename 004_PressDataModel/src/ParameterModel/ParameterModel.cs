@@ -253,7 +253,7 @@ namespace ParameterModel
         {
             int index = buffer[address];
             // A byte that matches no member of T reads as default(T) and does not throw.
-            if (!Enum.IsDefined(typeof(T), index))
+            if (!Enum.IsDefined(typeof(T), Enum.ToObject(typeof(T), index)))
                 return default(T);
 
             return (T)Enum.ToObject(typeof(T), index);
@@ -271,7 +271,7 @@ namespace ParameterModel
         {
             return new Parameter(
                 names[0],
-                bitCount: maxLen,
+                bitCount: maxLen * 8,
                 address: address,
                 convertFromBuffer: buffer => ConvertBufferToString(buffer, address, maxLen),
                 convertToBuffer: (val, buffer) => ConvertStringToBuffer((string)val, buffer, address, maxLen)
@@ -807,7 +807,7 @@ namespace ParameterModel
             // The lambdas call the collection's current delegates, not copies taken here.
             return new Parameter(
                 name,
-                bitCount: maxLen,
+                bitCount: maxLen * 8,
                 address: address,
                 convertFromBuffer: buffer => this.ConvertBufferToStringDelegate(buffer, address, maxLen),
                 convertToBuffer: (val, buffer) => this.ConvertStringToBufferDelegate((string)val, buffer, address, maxLen)
@@ -859,7 +859,8 @@ namespace ParameterModel
         }
         /// <summary>
         /// Writes to the buffer when one is assigned; otherwise stores the value as text under the
-        /// canonical name, formatted with the current culture.
+        /// canonical name, formatted with the invariant culture and a date as yyyyMMdd_HHmmss, the
+        /// forms the getters read back.
         /// </summary>
         public void SetValue(string paramName, object value)
         {
@@ -879,7 +880,9 @@ namespace ParameterModel
             if (_text != null)
             {
                 var canonical = ResolveCanonicalName(paramName);
-                _text[canonical] = Convert.ToString(value);
+                _text[canonical] = value is DateTime date
+                    ? date.ToString("yyyyMMdd_HHmmss", System.Globalization.CultureInfo.InvariantCulture)
+                    : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
                 return;
             }
 
@@ -933,13 +936,13 @@ namespace ParameterModel
             return Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture);
         }
         /// <summary>
-        /// A plain cast, so the value must already be a boxed T, as EnumParam produces; text values
-        /// do not convert.
+        /// A boxed T, as EnumParam produces, is cast; text, as the text mode stores it, is parsed
+        /// as a member name or number.
         /// </summary>
         public T GetEnum<T>(string paramName) where T : Enum
         {
             var rawVal = GetParameterValue(paramName);
-            return (T)rawVal;
+            return rawVal is string text ? (T)Enum.Parse(typeof(T), text) : (T)rawVal;
         }
         /// <summary>
         /// Accepts a DateTime from DateTime6 or text in the form yyyyMMdd_HHmmss, such as

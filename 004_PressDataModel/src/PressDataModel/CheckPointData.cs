@@ -217,12 +217,17 @@ namespace PressDataModel
                 case CheckPointData.CheckPointType.CP_NONUSATO:
                     break;
 
-                // This shared branch writes only the first two words, both scaled by scaleX; the
-                // third word keeps the zero from the clearing loop.
+                // CP_SPEED writes only the first two words, both scaled by scaleX; the third word
+                // keeps the zero from the clearing loop.
                 case CheckPointData.CheckPointType.CP_SPEED:
-                case CheckPointData.CheckPointType.CP_PICCO:
                     BitConverter.GetBytes((UInt16)(data.ValA * scaleX)).CopyTo(buffer, address + 1);
                     BitConverter.GetBytes((UInt16)(data.ValB * scaleX)).CopyTo(buffer, address + 3);
+                    break;
+
+                case CheckPointData.CheckPointType.CP_PICCO:
+                    BitConverter.GetBytes((UInt16)(data.ValA * scaleY)).CopyTo(buffer, address + 1);
+                    BitConverter.GetBytes((UInt16)(data.ValB * scaleX)).CopyTo(buffer, address + 3);
+                    BitConverter.GetBytes((UInt16)(data.ValC * scaleX)).CopyTo(buffer, address + 5);
                     break;
 
                 case CheckPointData.CheckPointType.CP_PENDEN:
@@ -245,10 +250,10 @@ namespace PressDataModel
 
                 // Only CP_STOP writes the fourth word, at address+7.
                 case CheckPointData.CheckPointType.CP_STOP:
-                    BitConverter.GetBytes((UInt16)(data.ValA * scaleX)).CopyTo(buffer, address + 1);
-                    BitConverter.GetBytes((UInt16)(data.ValB * scaleY)).CopyTo(buffer, address + 3);
-                    BitConverter.GetBytes((UInt16)(data.ValC * scaleY)).CopyTo(buffer, address + 5);
-                    BitConverter.GetBytes((UInt16)(data.ValD * scaleY)).CopyTo(buffer, address + 7);
+                    BitConverter.GetBytes((UInt16)(data.ValA * scaleY)).CopyTo(buffer, address + 1);
+                    BitConverter.GetBytes((UInt16)(data.ValB * scaleX)).CopyTo(buffer, address + 3);
+                    BitConverter.GetBytes((UInt16)(data.ValC * scaleX)).CopyTo(buffer, address + 5);
+                    BitConverter.GetBytes((UInt16)(data.ValD * scaleX)).CopyTo(buffer, address + 7);
                     break;
             }
         }

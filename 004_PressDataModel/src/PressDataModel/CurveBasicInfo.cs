@@ -62,14 +62,14 @@ namespace PressDataModel
         public CurveBasicInfo(PressRightFirmwareInfo firmwareInfo, byte[] buffer, int start)
         {
             // Layout used here: phase and repetitions as single bytes at 0 and 1, a 16-bit header
-            // length at 2, the channel count at 4, the acquisition frequency at 5, and a 16-bit
-            // time at 7. Single bytes range from 0 to 255.
+            // length at 2, the channel count at 4, a 16-bit acquisition frequency at 5, and a
+            // 16-bit time at 7. Single bytes range from 0 to 255.
             phaseNumber = buffer[start];
             repetitionsCount = buffer[start + 1];
             DimCurveHead = System.BitConverter.ToUInt16(buffer, start + 2);
             numMaxCanaliOn = buffer[start + 4];
-            // Only one byte is read here, so the frequency ranges from 0 to 255.
-            freqAcquire = buffer[start + 5];
+            // The frequency spans bytes 5 and 6, as InfoSingolaCurva reads it.
+            freqAcquire = System.BitConverter.ToUInt16(buffer, start + 5);
             timeAcquire = System.BitConverter.ToUInt16(buffer, start + 7);
             // A point is 2 bytes plus 3 bytes per active channel: with 4 channels that is 2 + 12 =
             // 14 bytes, and with no channels it is 2.

@@ -16,9 +16,9 @@ namespace PressDataModel
         static PressRightFundamentals() => Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 
         /// <summary>
-        /// Takes the length from the byte at start, limited to lenmax; under ASCII, bytes above 127
-        /// decode as '?'. The buffer's end is not checked, so a length that runs past it makes
-        /// GetString throw ArgumentOutOfRangeException.
+        /// Takes the length from the byte at start, limited to lenmax, and decodes code page 1252,
+        /// as WriteStringToBuffer encodes. The buffer's end is not checked, so a length that runs
+        /// past it makes GetString throw ArgumentOutOfRangeException.
         /// </summary>
         public static string DecodeStringFromBuffer(byte[] buffer, int start, int lenmax)
         {
@@ -27,7 +27,7 @@ namespace PressDataModel
             {
                 len = lenmax;
             }
-            return Encoding.ASCII.GetString(buffer, start + 1, len);
+            return Encoding.GetEncoding(1252).GetString(buffer, start + 1, len);
         }
 
         /// <summary>

@@ -306,7 +306,8 @@ namespace PressDataModel
         #region public interface
         /// <summary>
         /// Binds the buffer to the parameters first; if the collection rejects it, the method
-        /// returns false and leaves Number and PhaseList untouched. Otherwise each phase record is
+        /// returns false and leaves Number and PhaseList untouched. Otherwise the phases of any
+        /// earlier buffer are dropped and each phase record is
         /// copied into its own array from offset DimJobHead + DimPhase * i and wrapped with this
         /// job as its owner. The buffer must hold every phase counted by CalcolateMaxNumOfPhases,
         /// or Array.Copy throws. Passing jobNumber 0 loads the data but leaves the job reported as
@@ -319,6 +320,7 @@ namespace PressDataModel
                 return false;
             }
             this.Number = jobNumber;
+            this.PhaseList.Clear();
             int num = this.CalcolateMaxNumOfPhases(jobBuffer, 0);
             for (int i = 0; i < num; i++)
             {
@@ -406,8 +408,9 @@ namespace PressDataModel
             }
             if (this.PhaseEnabled(phase))
             {
+                // A channel is enabled unless its bit is set in the phase's ChannelsOff mask.
                 byte b = (byte)(1 << channel - 1);
-                byte b2 = 1;
+                byte b2 = (byte)~GetFase(phase).ChannelsOff;
                 return (b2 & b) != 0;
             }
             return false;

@@ -86,15 +86,16 @@ namespace PressRightLib
         {
             this.Parameters = new ParameterCollection(valoriSezione, CreaListaVecchiNomi());
 
+            // The scale comes from the named values, read as AssignBuffer reads the buffer.
             this.ScaleInfo = new ScaleInfo();
-            this.ScaleInfo.DecimaliForza = this.DecimalsForce;
-            this.ScaleInfo.DecimalsLowForce = this.DecimalsLowForce;
-            this.ScaleInfo.DecimaliQuota = this.DecimalsPosition;
-            this.ScaleInfo.DecimaliSuppl = this.DecimalsProbe;
-            this.ScaleInfo.umForza = this.UnitForce;
-            this.ScaleInfo.UnitLowForce = this.UnitLowForce;
-            this.ScaleInfo.UnitPosition = this.UnitPosition;
-            this.ScaleInfo.umSuppl = this.UnitProbe;
+            this.ScaleInfo.DecimaliForza = this.Parameters.GetUInt8("DecimalsForce");
+            this.ScaleInfo.DecimalsLowForce = this.Parameters.GetUInt8("DecimalsLowForce");
+            this.ScaleInfo.DecimaliQuota = this.Parameters.GetUInt8("DecimalsPosition");
+            this.ScaleInfo.DecimaliSuppl = this.Parameters.GetUInt8("DecimalsProbe");
+            this.ScaleInfo.umForza = PressRightFundamentals.ForceUnitFromId(this.Parameters.GetUInt8("UnitForce"));
+            this.ScaleInfo.UnitLowForce = PressRightFundamentals.ForceUnitFromId(this.Parameters.GetUInt8("UnitLowForce"));
+            this.ScaleInfo.UnitPosition = PressRightFundamentals.PositionUnitFromId(this.Parameters.GetUInt8("UnitPosition"));
+            this.ScaleInfo.umSuppl = PressRightFundamentals.UnitFromId(this.Parameters.GetUInt8("UnitProbe"));
         }
 
         /// <summary>
@@ -895,14 +896,14 @@ namespace PressRightLib
             return true;
         }
         /// <summary>
-        /// Builds a string of the form name v version from Assembly.GetExecutingAssembly, which
-        /// returns the assembly that contains this class. The result feeds the BackupOrigin
+        /// Builds a string of the form name v version from Assembly.GetEntryAssembly, the main
+        /// program, or from this library when there is none. The result feeds the BackupOrigin
         /// constant.
         /// </summary>
         private string GetProgramVersion()
         {
             /*Scopo: ritornare la versione del programma principale*/
-            Assembly thisAssembly = Assembly.GetExecutingAssembly();
+            Assembly thisAssembly = Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly();
             Version assemblyVersion = thisAssembly.GetName().Version;
             string assemblyName = thisAssembly.GetName().Name;
             return $"{assemblyName} v{assemblyVersion}";
