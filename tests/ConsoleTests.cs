@@ -15,7 +15,9 @@ public class ConsoleTests(ServiceFixture service)
         Console.SetOut(output);
         try
         {
-            Assert.Equal(0, AutoCopyCtl.Program.Main([]).Result);
+            var main = AutoCopyCtl.Program.Main([]);
+            Assert.True(main.Wait(TimeSpan.FromSeconds(30)), "the console did not end");
+            Assert.Equal(0, main.Result);
         }
         finally
         {
@@ -33,6 +35,13 @@ public class ConsoleTests(ServiceFixture service)
         Assert.Contains("Connecting to 127.0.0.1:1... FAILED", screen);
         Assert.Contains("Please try again by entering new values.", screen);
         Assert.Contains($"Connecting to 127.0.0.1:{ServiceFixture.Port}... OK", screen);
+    }
+
+    [Fact]
+    public void EndOfInputEndsTheConsole()
+    {
+        Assert.Contains("\"backendStatus\"", Run("", ServiceFixture.Port.ToString(), "status"));
+        Assert.Contains("Connecting to 127.0.0.1:1... FAILED", Run("", "1"));
     }
 
     [Fact]

@@ -105,6 +105,46 @@ public sealed class CopyJobTests(ServiceFixture service) : IDisposable
     }
 
     [Fact]
+    public void ListingReadsMidnightAsHourZero()
+    {
+        var device = Press("127.0.0.18");
+        File.SetLastWriteTime(Path.Combine(device, "JOB1", "FBC12", "C0034.prv"), new DateTime(2026, 12, 1, 0, 30, 0));
+
+        var item = Assert.Single(new PressRightFTP("127.0.0.18").GetList("/JOB1/FBC12/"));
+        Assert.Equal(new DateTime(2026, 12, 1, 0, 30, 0), item.ModifyDate);
+    }
+
+    private System.Text.Json.JsonElement View(string ip) =>
+        service.Send("getdeviceviews").GetProperty("devices").EnumerateArray().Single(d => d.GetProperty("Ip").GetString() == ip);
+
+    [Fact]
+    public void StopTransferEndsOnlyTheCopyInProgress()
+    {
+        var device = Press("127.0.0.19");
+        for (int i = 35; i < 45; i++)
+            File.Copy(Path.Combine(Data, "press1-ord1.prv"), Path.Combine(device, "JOB1", "FBC12", $"C00{i}.prv"));
+        service.Send("updatesettings", $"{{\"settings\":{{\"ScanTime\":1,\"MoveFiles\":false,\"RootDestinationFolder\":\"{Out()}\"}}}}");
+        service.Send("adddevice", "{\"device\":{\"Ip\":\"127.0.0.19\",\"Enabled\":true}}");
+        service.Send("starttransfer");
+        try
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(60);
+            while (View("127.0.0.19").GetProperty("Status").GetString() != "Working" && DateTime.UtcNow < deadline)
+                Thread.Sleep(100);
+            Assert.Equal("Transfer stopped.", service.Send("stoptransfer").GetProperty("message").GetString());
+            Thread.Sleep(3000);
+
+            Assert.Equal("OnLine", View("127.0.0.19").GetProperty("Status").GetString());
+            Assert.True(Directory.GetFiles(Out(), "*.prv", SearchOption.AllDirectories).Length < 12);
+        }
+        finally
+        {
+            service.Send("standby");
+            service.Send("deletedevice", "{\"Ip\":\"127.0.0.19\"}");
+        }
+    }
+
+    [Fact]
     public void RunnerCopiesEnabledDevicesOnlyAndTheViewShowsTheCounts()
     {
         Press("127.0.0.16");

@@ -60,8 +60,12 @@ public class ServiceTests(ServiceFixture service)
     [Fact]
     public void UpdateSettingsAppliesWhatItCanAndNamesTheRest()
     {
+        int changes = 0;
+        service.Worker.config.OnDeviceChanged += () => changes++;
         var reply = service.Send("updatesettings", "{\"settings\":{\"ScanTime\":3}}");
         Assert.Equal("Settings updated.", Text(reply, "message"));
+        Assert.Equal(1, changes);
+        Assert.Equal("error", Text(service.Send("updatesettings", "{\"settings\":{\"ScanTime\":\"x\"}}"), "status"));
 
         reply = service.Send("updatesettings", "{\"settings\":{\"ScanTime\":2,\"MoveFiles\":7,\"Foo\":1,\"Devices\":[]}}");
         Assert.Equal("ok", Text(reply, "status"));
@@ -106,7 +110,8 @@ public class ServiceTests(ServiceFixture service)
         Assert.Equal("new", Text(device, "Folder"));
         Assert.False(device.GetProperty("Enabled").GetBoolean());
 
-        Assert.Equal("Unknown device field: Color", Text(service.Send("updatedevice", "{\"device\":{\"Ip\":\"127.0.0.43\",\"Color\":1}}"), "message"));
+        Assert.Equal("Unknown device field: Color", Text(service.Send("updatedevice", "{\"device\":{\"Ip\":\"127.0.0.43\",\"Folder\":\"lost\",\"Color\":1}}"), "message"));
+        Assert.Equal("new", Text(service.Send("getdevice", "{\"Ip\":\"127.0.0.43\"}").GetProperty("device"), "Folder"));
         Assert.Equal("Device 127.0.0.44 not found", Text(service.Send("updatedevice", "{\"device\":{\"Ip\":\"127.0.0.44\"}}"), "message"));
         Assert.Equal("Missing IpAddress", Text(service.Send("updatedevice", "{\"device\":{\"Folder\":\"x\"}}"), "message"));
     }

@@ -94,6 +94,8 @@ internal static class Program
         {
             Console.Write("Host [127.0.0.1]: ");
             host = Console.ReadLine();
+            // End of input ends the console instead of retrying the default host and port forever.
+            if (host == null) return 0;
             // A blank answer falls back to the default shown in brackets; the same happens for the
             // port below.
             if (string.IsNullOrWhiteSpace(host)) host = "127.0.0.1";
@@ -132,6 +134,8 @@ internal static class Program
         {
             Console.Write("> ");
             var line = Console.ReadLine();
+            // End of input ends the console as exit does.
+            if (line == null) break;
             if (string.IsNullOrWhiteSpace(line)) continue;
             // The local words are matched against the whole untrimmed line, ignoring case only; a
             // line with extra spaces around a word does not take these branches.

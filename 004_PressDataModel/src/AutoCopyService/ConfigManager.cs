@@ -2,8 +2,8 @@
  * Holds the service settings and device list in memory, loads them from a JSON file when
  * constructed and rewrites the whole file after every change. Every read and write of the live
  * settings goes through one lock, and most readers receive clones. AddOrUpdateDevice is an
- * exception because it stores the caller's instance, and so are the partial device updaters, which
- * edit stored entries in place. Partial updates arrive as JsonElement objects and are matched to
+ * exception because it stores the caller's instance; the partial device updaters edit a clone and
+ * store it only when every field applied. Partial updates arrive as JsonElement objects and are matched to
  * fields through case-insensitive setter tables, with GetBool accepting JSON booleans or boolean
  * text. Each successful Save raises OnDeviceChanged, whether devices or general settings changed.
  */
@@ -157,8 +157,7 @@ namespace AutoCopyService
         {
             lock (_lock)
             {
-                // Linear search for the first stored entry with this address; that live entry, not
-                // a clone, is edited below.
+                // Linear search for the first stored entry with this address.
                 int idx = -1;
                 for (int i = 0; i < Config.Devices.Count; i++)
                 {
@@ -173,7 +172,9 @@ namespace AutoCopyService
                     message = $"Device {ip} not found";
                     return false;
                 }
-                var existing = Config.Devices[idx];
+                // The fields go to a clone, which replaces the stored entry only if all of them
+                // apply.
+                var existing = Config.Devices[idx].Clone();
                 // Only these two names are writable. Lookups ignore case, so "enabled" or "FOLDER"
                 // also match.
                 var setters = new Dictionary<string, Action<JsonElement>>(StringComparer.OrdinalIgnoreCase)
@@ -193,10 +194,10 @@ namespace AutoCopyService
                     if (key.Equals("Ip", StringComparison.OrdinalIgnoreCase))
                         continue;
 
-                    // Processing stops at the first unknown or invalid field. Fields set earlier
-                    // in the same object stay changed in memory, but Save is skipped. Example:
-                    // {"Enabled":false,"Color":1} disables the device in memory and returns false
-                    // with "Unknown device field: Color".
+                    // Processing stops at the first unknown or invalid field, and the stored
+                    // device and the file keep their values. Example: {"Enabled":false,"Color":1}
+                    // returns false with "Unknown device field: Color" and leaves the device
+                    // enabled.
                     if (!setters.TryGetValue(key, out var setter))
                     {
                         message = $"Unknown device field: {key}";
@@ -218,6 +219,7 @@ namespace AutoCopyService
                 }
                 // An object holding only Ip, or no properties at all, still reaches Save and
                 // reports success.
+                Config.Devices[idx] = existing;
                 Save();
                 message = "Device updated";
                 return true;
@@ -249,7 +251,7 @@ namespace AutoCopyService
                     return false;
                 }
 
-                var existing = Config.Devices[idx];
+                var existing = Config.Devices[idx].Clone();
 
                 foreach (var prop in deviceElem.EnumerateObject())
                 {
@@ -282,6 +284,7 @@ namespace AutoCopyService
                     }
                 }
 
+                Config.Devices[idx] = existing;
                 Save();
                 message = "Device updated";
                 return true;
@@ -401,12 +404,8 @@ namespace AutoCopyService
 
             if (changed)
             {
-                // ApplyFullConfig already saves and raises OnDeviceChanged under the lock. The
-                // following Save and Invoke repeat both outside it, so subscribers are notified
-                // three times for one update.
+                // ApplyFullConfig saves and raises OnDeviceChanged once, under the lock.
                 ApplyFullConfig(current);
-                Save();
-                OnDeviceChanged?.Invoke();
             }
 
             return changed;
@@ -478,8 +477,6 @@ namespace AutoCopyService
             if (changed)
             {
                 ApplyFullConfig(current);
-                Save();
-                OnDeviceChanged?.Invoke();
             }
 
             return changed;

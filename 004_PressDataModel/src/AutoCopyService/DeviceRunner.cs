@@ -157,10 +157,15 @@ namespace AutoCopyService
                             List<FileTransferResult> results;
                             try
                             {
-                                // If the copy throws, the exception leaves the loop. An
-                                // OperationCanceledException ends the runner as a normal stop, and
-                                // any other exception ends it with Error.
+                                // If the copy throws, the exception leaves the loop. A service stop
+                                // ends the runner as a normal stop, and any other exception ends it
+                                // with Error.
                                 results = ftpService.CopyFilesFromDevice(device, settings, transferCts.Token);
+                            }
+                            catch (OperationCanceledException) when (!token.IsCancellationRequested)
+                            {
+                                // StopTransfer cancels only this copy; the loop goes on.
+                                results = new List<FileTransferResult>();
                             }
                             finally
                             {

@@ -181,6 +181,7 @@ namespace AutoCopyService
             catch (Exception ex)
             {
                 logger.LogWarning(ex, "Unable to read PartNumber or OrderName from file {file}. File will be skipped.", info.FullName);
+                File.Delete(tempFile);
                 return false;
             }
 
@@ -202,12 +203,14 @@ namespace AutoCopyService
 
             destFile = Path.Combine(curveRoot, file2, partFile + ".prv");
             // The remote file is deleted only after the local move succeeds, so a failed move
-            // leaves the curve on the device for the next pass.
+            // leaves the curve on the device for the next pass and is reported as not copied.
             if (MoveTempFileToDestination(tempFile, destFile, fileData))
             {
                 ftp.DeleteFile(remoteFile);
+                return true;
             }
-            return true;
+            File.Delete(tempFile);
+            return false;
         }
 
         private bool CopyFileToDisk(CurveInfo info, DeviceSettings device, AutoCopySettings settings, PressRightFTP ftp)
@@ -294,6 +297,7 @@ namespace AutoCopyService
                 catch (Exception ex)
                 {
                     logger.LogWarning(ex, "Unable to read PartNumber or OrderName from file {file}. File will be skipped.", info.FullName);
+                    File.Delete(tempFileName);
                     return false;
                 }
                 string file2;
@@ -343,6 +347,7 @@ namespace AutoCopyService
             {
                 logger.LogError(ex, "Failed to open temporary file from device {ip}/{jobFolder}/{groupFolder}/{fileName}",
                     device.Ip, info.infoFolder.jobFolder, info.groupFolder, info.FileName);
+                File.Delete(tempFileName);
                 return null;
             }
 

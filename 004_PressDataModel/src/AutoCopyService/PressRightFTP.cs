@@ -283,18 +283,20 @@ namespace AutoCopyService
 					LastActivityUtc = DateTime.UtcNow;
 					return true;
 				}
-				catch (Exception ex) when (ex is UnauthorizedAccessException || ex is System.IO.DirectoryNotFoundException || ex is System.IO.PathTooLongException || ex is NotSupportedException || ex is System.IO.IOException)
+				catch (Exception ex) when (ex is UnauthorizedAccessException || ex is System.IO.DirectoryNotFoundException || ex is System.IO.PathTooLongException || ex is NotSupportedException || (ex is System.IO.IOException && ex.InnerException is not System.Net.Sockets.SocketException))
 				{
 					// Local file errors of these types are not retried: the method stops and
 					// rethrows them wrapped in InvalidOperationException, so the caller gets an
-					// exception instead of false.
+					// exception instead of false. A network read failure, an IOException over a
+					// SocketException, is retried below.
 					LastError = ex.Message;
 					LastActivityUtc = DateTime.UtcNow;
 					throw new InvalidOperationException($"Cannot write local file '{localFile}'", ex);
 				}
 				catch (Exception ex)
 				{
-					// Other failures, such as error replies or timeouts, go to the retry pause.
+					// Other failures, such as error replies, timeouts or a broken data connection,
+					// go to the retry pause.
 					LastError = ex.Message;
 					LastActivityUtc = DateTime.UtcNow;
 					if (attempt < _maxAttempts)
@@ -467,7 +469,7 @@ namespace AutoCopyService
 
 				// A "<DIR>" size column marks a folder. Any other size that is not a number leaves
 				// both IsFile and IsFolder false, yet the line can still be accepted.
-				if (tokens[2].Trim().Equals("<dir>", StringComparison.CurrentCultureIgnoreCase))
+				if (tokens[2].Trim().Equals("<dir>", StringComparison.OrdinalIgnoreCase))
 				{
 					item.IsFolder = true;
 				}
@@ -509,8 +511,8 @@ namespace AutoCopyService
 					}
 
 					// The minutes token must be exactly two digits plus a two-letter suffix:
-					// "03:45PM" gives hour 15 and minute 45, and "12:10PM" stays at hour 12. Any
-					// other length leaves the line invalid.
+					// "03:45PM" gives hour 15 and minute 45, "12:10PM" stays at hour 12 and
+					// "12:10AM" gives hour 0. Any other length leaves the line invalid.
 					if (timeParts[1].Length == 4)
 					{
 						string meridiem = timeParts[1].Substring(2, 2);
@@ -520,6 +522,8 @@ namespace AutoCopyService
 						{
 							if (meridiem.Equals("PM", StringComparison.CurrentCultureIgnoreCase) && hhTmp < 12)
 								hhTmp += 12;
+							else if (meridiem.Equals("AM", StringComparison.CurrentCultureIgnoreCase) && hhTmp == 12)
+								hhTmp = 0;
 
 							hour = hhTmp;
 							minute = minTmp;

@@ -162,7 +162,7 @@ namespace AutoCopyService
             {
                 // Malformed JSON throws here and ends in the catch below as an error reply that
                 // carries the parser's message.
-                var doc = JsonDocument.Parse(json);
+                using var doc = JsonDocument.Parse(json);
                 var root = doc.RootElement;
 
                 // Authentication comes before reading the command, so an unsigned request gets
@@ -221,7 +221,7 @@ namespace AutoCopyService
                             return CreateResponse(new { status = "error", message = "Missing settings object" });
 
                         bool applied = config.ApplyPartialSettings(jsonSettings, out var message);
-                        return CreateResponse(new { status = "ok", message = message });
+                        return CreateResponse(new { status = applied ? "ok" : "error", message = message });
 
                     case "getdevice":
                         // getdevice and deletedevice read "Ip" at the top level, while
