@@ -2,8 +2,8 @@
  * Holds the service settings and device list in memory, loads them from a JSON file when
  * constructed and rewrites the whole file after every change. Every read and write of the live
  * settings goes through one lock, and most readers receive clones. AddOrUpdateDevice is an
- * exception because it stores the caller's instance; the partial device updaters edit a clone and
- * store it only when every field applied. Partial updates arrive as JsonElement objects and are matched to
+ * exception because it stores the caller's instance, while the partial device updaters store an
+ * edited clone. Partial updates arrive as JsonElement objects and are matched to
  * fields through case-insensitive setter tables, with GetBool accepting JSON booleans or boolean
  * text. Each successful Save raises OnDeviceChanged, whether devices or general settings changed.
  */

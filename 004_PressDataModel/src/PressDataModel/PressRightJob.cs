@@ -306,12 +306,11 @@ namespace PressDataModel
         #region public interface
         /// <summary>
         /// Binds the buffer to the parameters first; if the collection rejects it, the method
-        /// returns false and leaves Number and PhaseList untouched. Otherwise the phases of any
-        /// earlier buffer are dropped and each phase record is
+        /// returns false and leaves Number and PhaseList untouched. Otherwise each phase record is
         /// copied into its own array from offset DimJobHead + DimPhase * i and wrapped with this
         /// job as its owner. The buffer must hold every phase counted by CalcolateMaxNumOfPhases,
         /// or Array.Copy throws. Passing jobNumber 0 loads the data but leaves the job reported as
-        /// invalid.
+        /// invalid. Phases from an earlier call are dropped first.
         /// </summary>
         public bool AssignBuffer(int jobNumber, byte[] jobBuffer)
         {

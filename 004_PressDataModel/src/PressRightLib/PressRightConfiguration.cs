@@ -4,8 +4,9 @@
  * firmware-info constructor registers every parameter with its byte address and, for flags, its
  * bit. It picks the set from the firmware's extension level, protocol level and electric-press
  * flag, while the dictionary constructor loads values by name instead. Both constructors hand the
- * collection the case-insensitive table of former names built by CreaListaVecchiNomi. After
- * construction, AssignBuffer must receive the raw bytes before ScaleInfo reflects them. DebugNuove
+ * collection the case-insensitive table of former names built by CreaListaVecchiNomi. After the
+ * firmware-info construction, AssignBuffer must receive the raw bytes before ScaleInfo reflects
+ * them, while the dictionary constructor reads it from its values. DebugNuove
  * adds name-only Dummy entries to the same collection.
  */
 using ParameterModel;
