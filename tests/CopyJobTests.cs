@@ -123,6 +123,7 @@ public sealed class CopyJobTests(ServiceFixture service) : IDisposable
         var device = Press("127.0.0.19");
         for (int i = 35; i < 45; i++)
             File.Copy(Path.Combine(Data, "press1-ord1.prv"), Path.Combine(device, "JOB1", "FBC12", $"C00{i}.prv"));
+        Directory.CreateDirectory(Out());
         service.Send("updatesettings", $"{{\"settings\":{{\"ScanTime\":1,\"MoveFiles\":false,\"RootDestinationFolder\":\"{Out()}\"}}}}");
         service.Send("adddevice", "{\"device\":{\"Ip\":\"127.0.0.19\",\"Enabled\":true}}");
         service.Send("starttransfer");
