@@ -161,7 +161,7 @@ public sealed class CopyJobTests(ServiceFixture service) : IDisposable
             do
             {
                 Thread.Sleep(500);
-                view = service.Send("getdeviceviews").GetProperty("devices").EnumerateArray().Single(d => d.GetProperty("Ip").GetString() == "127.0.0.16");
+                view = View("127.0.0.16");
             }
             while (view.GetProperty("TotalFilesCopied").GetInt64() < 2 && DateTime.UtcNow < deadline);
 
@@ -169,7 +169,7 @@ public sealed class CopyJobTests(ServiceFixture service) : IDisposable
             Assert.Matches(@"^C00(34|1)\.prv$", view.GetProperty("LastFileCopied").GetString());
             Assert.Equal("Press1", view.GetProperty("Name").GetString());
 
-            var off = service.Send("getdeviceviews").GetProperty("devices").EnumerateArray().Single(d => d.GetProperty("Ip").GetString() == "127.0.0.17");
+            var off = View("127.0.0.17");
             Assert.Equal("Disabled", off.GetProperty("Status").GetString());
             Assert.Equal(0, off.GetProperty("TotalFilesCopied").GetInt64());
             Assert.False(Directory.Exists(Out("Press1 - 127.0.0.17")));
