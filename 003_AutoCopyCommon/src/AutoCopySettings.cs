@@ -16,7 +16,6 @@ namespace AutoCopyCommon
         public bool MoveFiles { get; set; } = true;
         [JsonInclude]
         public bool AutoStartTransfer { get; set; } = false;
-        [JsonInclude]
         public const int defaultTcpPort = 50010;
         [JsonInclude]
         public int TcpControlPort { get; set; } = defaultTcpPort;

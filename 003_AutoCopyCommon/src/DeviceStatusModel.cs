@@ -28,7 +28,7 @@ namespace AutoCopyCommon
         /// </summary>
         private StatoDispositivo status = StatoDispositivo.NotReachable;
         private string name = "";
-        private string port = "";
+        private string ip = "";
         private string statusLine = "";
         private string lastFileCopied = "";
         private List<FileTransferResult> recentTransfers = new();
@@ -74,17 +74,14 @@ namespace AutoCopyCommon
             }
         }
 
-        /// <summary>
-        /// The value is kept in the field port, and notifications carry the name Ip.
-        /// </summary>
         public string Ip
         {
-            get => port;
+            get => ip;
             set
             {
-                if (port != value)
+                if (ip != value)
                 {
-                    port = value;
+                    ip = value;
                     OnPropertyChanged(nameof(Ip));
                 }
             }
