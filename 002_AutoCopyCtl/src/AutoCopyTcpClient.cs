@@ -70,10 +70,8 @@ private string BuildSignedRequestLine(string command, JsonElement? body)
     merged["signature"] = signature;
     // The signature is set only after the unsigned text was serialized, so the signed text never
     // carries the signature's own value.
-    var final = JsonSerializer.Serialize(merged);
-
     // 4) 回傳最終一行 JSON
-    return final;
+    return JsonSerializer.Serialize(merged);
 }
 
 }

@@ -99,9 +99,9 @@ internal static class Program
             // A blank answer falls back to the default shown in brackets; the same happens for the
             // port below.
             if (string.IsNullOrWhiteSpace(host)) host = "127.0.0.1";
-            Console.Write("Port [50010]: ");
+            Console.Write($"Port [{AutoCopySettings.defaultTcpPort}]: ");
             var ps = Console.ReadLine();
-            if (string.IsNullOrWhiteSpace(ps)) ps = "50010";
+            if (string.IsNullOrWhiteSpace(ps)) ps = AutoCopySettings.defaultTcpPort.ToString();
             // A non-numeric port restarts the loop, so the host is asked for again too.
             if (!int.TryParse(ps, out port))
             {
@@ -113,7 +113,7 @@ internal static class Program
             {
                 // getstatus serves as a connectivity probe: its reply is discarded, and only the
                 // absence of an exception counts as success.
-                await client.SendAsync(host, port, "getstatus");
+                await client.SendAsync(host, port, ApiCommands.GetStatus);
                 Console.WriteLine("OK");
                 break;
             }
@@ -162,7 +162,7 @@ internal static class Program
                 {
                     // list sends the backend "devices" command; network and deserialization
                     // failures both land in the catch, and the loop continues.
-                    var listJson = await client.SendAsync(host, port, "devices");
+                    var listJson = await client.SendAsync(host, port, ApiCommands.Devices);
                     PrintDevicesConfigTable(listJson);
                     continue;
                 }
@@ -179,7 +179,7 @@ internal static class Program
                 {
                     // view sends "getdeviceviews"; each successful call also updates the per-IP
                     // totals behind the new-file column.
-                    var viewJson = await client.SendAsync(host, port, "getdeviceviews");
+                    var viewJson = await client.SendAsync(host, port, ApiCommands.GetDeviceViews);
                     PrintDeviceViewTable(viewJson);
                     continue;
                 }
@@ -311,7 +311,7 @@ internal static class Program
         ApiCommands.Wake,
         ApiCommands.Standby,
         ApiCommands.Shutdown,
-        "view",
+        ViewCommand,
         ListCommand,
         HelpCommand,
         ExitCommand
@@ -375,11 +375,8 @@ internal static class Program
                           $"| {"LastFileCopied",-wLast} |");
         Console.WriteLine(line);
 
-        // Rows
-        var ordered = devices;
-
         // Rows appear in the order the backend returned them.
-        foreach (var d in ordered)
+        foreach (var d in devices)
         {
             var ip = Trunc(d.Ip, wIp);
             var folder = Trunc(NullOr(d.Folder, "(auto)"), wFolder);
