@@ -18,7 +18,7 @@ internal class BackendTools
     /// </summary>
     public static bool PingHost(string nameOrAddress)
     {
-        var pingCam = false;
+        var reachable = false;
         Ping? pinger = null;
 
         try
@@ -28,7 +28,7 @@ internal class BackendTools
             // yields false, while other exceptions, such as an invalid argument, propagate after
             // the Ping is disposed.
             PingReply reply = pinger.Send(nameOrAddress, 100);
-            pingCam = reply.Status == IPStatus.Success;
+            reachable = reply.Status == IPStatus.Success;
         }
         catch (PingException)
         {
@@ -38,7 +38,7 @@ internal class BackendTools
             pinger?.Dispose();
         }
 
-        return pingCam;
+        return reachable;
     }
 
     /// <summary>

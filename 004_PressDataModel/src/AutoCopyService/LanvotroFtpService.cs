@@ -63,9 +63,9 @@ namespace AutoCopyService
 
                 // Slashes are trimmed from the listed name before the path is rebuilt, so the
                 // listing path is always /job/ whether or not the name carries slashes.
-                var jobScale = ftp.GetList($"/{jobFolder.Name.Trim('/')}/");
+                var jobItems = ftp.GetList($"/{jobFolder.Name.Trim('/')}/");
 
-                foreach (var groupFolder in jobScale)
+                foreach (var groupFolder in jobItems)
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 
@@ -168,15 +168,15 @@ namespace AutoCopyService
             string jobDir = SanitizePathSegment(info.infoFolder.jobFolder);
 
             string destFile;
-            string? file0;
-            string? file1;
+            string? orderName;
+            string? partNumber;
             // PartNumber and OrderName are taken from the first curve. If there is no curve or no
             // channel data, the access throws and the file is skipped, leaving the remote file on
             // the device.
             try
             {
-                file1 = SanitizePathSegment(fileData.Curves[0].MultiChannel.PartNumber);
-                file0 = SanitizePathSegment(fileData.Curves[0].MultiChannel.OrderName);
+                partNumber = SanitizePathSegment(fileData.Curves[0].MultiChannel.PartNumber);
+                orderName = SanitizePathSegment(fileData.Curves[0].MultiChannel.OrderName);
             }
             catch (Exception ex)
             {
@@ -185,23 +185,23 @@ namespace AutoCopyService
                 return false;
             }
 
-            string file2;
+            string orderDir;
             // Without an order name the file goes directly under the job folder; with one, it goes
             // under job/order.
-            if (string.IsNullOrEmpty(file0))
-                file2 = Path.Combine(jobDir);
+            if (string.IsNullOrEmpty(orderName))
+                orderDir = jobDir;
             else
-                file2 = Path.Combine(jobDir, file0);
+                orderDir = Path.Combine(jobDir, orderName);
 
             string partFile;
             // With no part number the name is "C" plus the id, e.g. CBC00120034.prv; otherwise the
             // part number is used, e.g. P123.prv. A name clash gets a (1), (2) suffix later.
-            if (string.IsNullOrEmpty(file1))
+            if (string.IsNullOrEmpty(partNumber))
                 partFile = "C" + info.FullName;
             else
-                partFile = file1;
+                partFile = partNumber;
 
-            destFile = Path.Combine(curveRoot, file2, partFile + ".prv");
+            destFile = Path.Combine(curveRoot, orderDir, partFile + ".prv");
             // The remote file is deleted only after the local move succeeds, so a failed move
             // leaves the curve on the device for the next pass and is reported as not copied.
             if (MoveTempFileToDestination(tempFile, destFile, fileData))
@@ -287,12 +287,12 @@ namespace AutoCopyService
             }
             else
             {
-                string? file0;
-                string? file1;
+                string? orderName;
+                string? partNumber;
                 try
                 {
-                    file1 = SanitizePathSegment(fileData.Curves[0].MultiChannel.PartNumber);
-                    file0 = SanitizePathSegment(fileData.Curves[0].MultiChannel.OrderName);
+                    partNumber = SanitizePathSegment(fileData.Curves[0].MultiChannel.PartNumber);
+                    orderName = SanitizePathSegment(fileData.Curves[0].MultiChannel.OrderName);
                 }
                 catch (Exception ex)
                 {
@@ -300,22 +300,22 @@ namespace AutoCopyService
                     File.Delete(tempFileName);
                     return false;
                 }
-                string file2;
-                if (string.IsNullOrEmpty(file0))
-                    file2 = Path.Combine(jobDir);
+                string orderDir;
+                if (string.IsNullOrEmpty(orderName))
+                    orderDir = jobDir;
                 else
-                    file2 = Path.Combine(jobDir, file0);
+                    orderDir = Path.Combine(jobDir, orderName);
 
                 string partFile;
                 // Copy names keep the id in brackets, e.g. P123 (BC00120034).prv, or are just
                 // BC00120034.prv without a part number. These are exactly the two forms
                 // SearchFileId matches.
-                if (string.IsNullOrEmpty(file1))
+                if (string.IsNullOrEmpty(partNumber))
                     partFile = info.FullName;
                 else
-                    partFile = file1 + " (" + info.FullName + ")";
+                    partFile = partNumber + " (" + info.FullName + ")";
 
-                destFile = Path.Combine(curveRoot, file2, partFile + ".prv");
+                destFile = Path.Combine(curveRoot, orderDir, partFile + ".prv");
             }
 
             return MoveTempFileToDestination(tempFileName, destFile, fileData);
@@ -409,14 +409,13 @@ namespace AutoCopyService
             string folderName;
             if (string.IsNullOrEmpty(deviceName))
             {
-                folderName = device.Ip.ToString() ?? "";
+                folderName = device.Ip.ToString();
             }
             else
             {
-                folderName = addIp ? deviceName + " - " + device.Ip.ToString() : deviceName ?? "";
+                folderName = addIp ? deviceName + " - " + device.Ip.ToString() : deviceName;
             }
-            string resPath = Path.Combine(devicesPath,  folderName);
-            return resPath;
+            return Path.Combine(devicesPath,  folderName);
         }
        
 
@@ -802,24 +801,24 @@ namespace AutoCopyService
                 ripetizione = 0;
                 this.jobFolder = jobFolder;
 
-                byte[] clgf = Encoding.ASCII.GetBytes(groupFolder.ToUpper());
-                if (clgf.Length >= 3)
+                byte[] groupBytes = Encoding.ASCII.GetBytes(groupFolder.ToUpper());
+                if (groupBytes.Length >= 3)
                 {
-                    int clgfPos = 0;
-                    if (clgf[0] == 'F')
+                    int numberStart = 0;
+                    if (groupBytes[0] == 'F')
                     {
-                        clgfPos++;
-                        if (clgf[1] >= 'A' && clgf[1] <= 'Z')
+                        numberStart++;
+                        if (groupBytes[1] >= 'A' && groupBytes[1] <= 'Z')
                         {
-                            clgfPos++;
-                            fase = (clgf[1] - 0x40); // 1..26
+                            numberStart++;
+                            fase = (groupBytes[1] - 0x40); // 1..26
                         }
-                        if (clgf[2] >= 'A' && clgf[2] <= 'Z')
+                        if (groupBytes[2] >= 'A' && groupBytes[2] <= 'Z')
                         {
-                            clgfPos++;
-                            ripetizione = (clgf[2] - 0x40); // 1..26
+                            numberStart++;
+                            ripetizione = (groupBytes[2] - 0x40); // 1..26
                         }
-                        string progressivo = groupFolder.Substring(clgfPos);
+                        string progressivo = groupFolder.Substring(numberStart);
                         if (int.TryParse(progressivo, out number))
                             valid = true;
                     }
@@ -834,7 +833,7 @@ namespace AutoCopyService
             private string name;
             private FtpItem infoFile;
             public readonly FolderCode infoFolder;
-            public readonly string folder1;
+            public readonly string folderPath;
             public readonly string groupFolder;
 
             int serial;
@@ -852,7 +851,7 @@ namespace AutoCopyService
                 this.infoFile = infoFile;
                 this.infoFolder = infoFolder;
                 this.groupFolder = groupFolder;
-                this.folder1 = Path.Combine(infoFolder.jobFolder, groupFolder);
+                this.folderPath = Path.Combine(infoFolder.jobFolder, groupFolder);
 
 
                 name = Path.GetFileName(infoFile.Name);
@@ -885,8 +884,8 @@ namespace AutoCopyService
             }
 
             public string FileName => name;
-            public string CurvePath => folder1;
-            public string FilePath => folder1;
+            public string CurvePath => folderPath;
+            public string FilePath => folderPath;
 
             /// <summary>
             /// The fase and ripetizione letters precede the serial padded to 8 digits, so fase 2,

@@ -173,7 +173,7 @@ namespace AutoCopyService
 
 					// The reply carries no data, so it is disposed at once; reaching the next line
 					// means the server accepted DELE.
-					using ((FtpWebResponse)request.GetResponse()) { }
+					using (request.GetResponse()) { }
 					LastActivityUtc = DateTime.UtcNow;
 					return true;
 				}
@@ -221,7 +221,7 @@ namespace AutoCopyService
 					request.ReadWriteTimeout = _readWriteTimeoutMs;
 					if (!_useProxy) request.Proxy = null;
 
-					using ((FtpWebResponse)request.GetResponse()) { }
+					using (request.GetResponse()) { }
 					return true;
 				}
 				catch (Exception ex)
@@ -335,7 +335,7 @@ namespace AutoCopyService
 					request.ReadWriteTimeout = _readWriteTimeoutMs;
 					if (!_useProxy) request.Proxy = null;
 
-					using ((FtpWebResponse)request.GetResponse()) { }
+					using (request.GetResponse()) { }
 					LastActivityUtc = DateTime.UtcNow;
 					return true;
 				}
@@ -390,16 +390,15 @@ namespace AutoCopyService
 		/// </summary>
 		public static string FtpPathToLocalPath(string ftpPath)
         {
-            string temp = ftpPath;
-            string[] tempArray = temp.Split(new[] { '/', '\\' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] segments = ftpPath.Split(new[] { '/', '\\' }, StringSplitOptions.RemoveEmptyEntries);
 
-            foreach (var segment in tempArray)
+            foreach (var segment in segments)
             {
                 if (segment == ".." || Path.IsPathRooted(segment))
                     throw new ArgumentException($"Invalid path segment in '{ftpPath}'", nameof(ftpPath));
             }
 
-            return Path.Combine(tempArray);
+            return Path.Combine(segments);
         }
 
 		/// <summary>
