@@ -185,22 +185,21 @@ namespace AutoCopyService
 
                 switch (command)
                 {
-                    case "status":
-                    case "getstatus":
+                    case ComandiBackend.Status:
+                    case ComandiBackend.GetStatus:
                         // This reply has no status field; it carries only the Worker's current
                         // BackendStatus.
                         return CreateResponse(new { backendStatus = worker.BackendStatus });
 
-                    case "getdeviceviews":
+                    case ComandiBackend.GetDeviceViews:
                         // Merges configured devices with their live status and persistent names;
                         // see CreaListaDeviceViewModel.
-                        var listaDevViewModel = CreaListaDeviceViewModel();
-                        return CreateResponse(new { devices = listaDevViewModel });
+                        return CreateResponse(new { devices = CreaListaDeviceViewModel() });
 
-                    case "getconfig":
+                    case ComandiBackend.GetConfig:
                         return CreateResponse(new { status = "ok", config = config.GetRawConfig() });
 
-                    case "setconfig":
+                    case ComandiBackend.SetConfig:
                         if (!root.TryGetProperty("config", out var configEl))
                             return CreateResponse(new { status = "error", message = "Missing config object" });
 
@@ -212,10 +211,10 @@ namespace AutoCopyService
                         config.ApplyFullConfig(newConfig);
                         return CreateResponse(new { status = "ok", message = "Configuration updated" });
 
-                    case "devices":
+                    case ComandiBackend.Devices:
                         return CreateResponse(new { status = "ok", devices = config.GetDevices() });
 
-                    case "updatesettings":
+                    case ComandiBackend.UpdateSettings:
                         // Partial updates expect their fields inside a "settings" object.
                         if (!root.TryGetProperty("settings", out var jsonSettings))
                             return CreateResponse(new { status = "error", message = "Missing settings object" });
@@ -223,7 +222,7 @@ namespace AutoCopyService
                         bool applied = config.ApplyPartialSettings(jsonSettings, out var message);
                         return CreateResponse(new { status = applied ? "ok" : "error", message = message });
 
-                    case "getdevice":
+                    case ComandiBackend.GetDevice:
                         // getdevice and deletedevice read "Ip" at the top level, while
                         // updatedevice reads it inside the "device" object.
                         if (!root.TryGetProperty("Ip", out var gdIpEl))
@@ -240,7 +239,7 @@ namespace AutoCopyService
 
                         return CreateResponse(new { status = "ok", device = gdDev });
 
-                    case "adddevice":
+                    case ComandiBackend.AddDevice:
                         // Attendo un oggetto DeviceSettings completo
                         if (!root.TryGetProperty("device", out var deviceEl))
                             return CreateResponse(new { status = "error", message = "Missing device object" });
@@ -266,7 +265,7 @@ namespace AutoCopyService
                         config.AddOrUpdateDevice(newDevice);
                         return CreateResponse(new { status = "ok", message = "Device added" });
 
-                    case "updatedevice":
+                    case ComandiBackend.UpdateDevice:
                         if (!root.TryGetProperty("device", out var upDevEl))
                             return CreateResponse(new { status = "error", message = "Missing device object" });
 
@@ -298,7 +297,7 @@ namespace AutoCopyService
                         // back as the message.
                         return CreateResponse(new { status = "ok", message = updError });
 
-                    case "deletedevice":
+                    case ComandiBackend.DeleteDevice:
                         if (!root.TryGetProperty("Ip", out var deleteidEl))
                             return CreateResponse(new { status = "error", message = "Missing IP address" });
 
@@ -317,7 +316,7 @@ namespace AutoCopyService
                             message = deleted ? $"Device {deleteIp} removed" : $"Device '{deleteIp}' not found"
                         });
 
-                    case "starttransfer":
+                    case ComandiBackend.StartTransfer:
                         // Returns false when a transfer is already running; both outcomes reply
                         // "ok" and differ only in the message.
                         bool transferStarted = worker.StartTransfer();
@@ -331,7 +330,7 @@ namespace AutoCopyService
                             return CreateResponse(new { status = "ok", message = "Transfer is already started." });
                         }
 
-                    case "stoptransfer":
+                    case ComandiBackend.StopTransfer:
                         // Returns false when no transfer was running.
                         bool transferStopped = worker.StopTransfer();
                         if (transferStopped)
@@ -344,7 +343,7 @@ namespace AutoCopyService
                             return CreateResponse(new { status = "ok", message = "Service in standby." });
                         }
 
-                    case "wake":
+                    case ComandiBackend.Wake:
                         // Returns false when the service was already awake.
                         bool woke = worker.Wake();
                         if (woke)
@@ -357,7 +356,7 @@ namespace AutoCopyService
                             return CreateResponse(new { status = "ok", message = "Service already resumed." });
                         }
 
-                    case "standby":
+                    case ComandiBackend.Standby:
                         // Returns false when the service was neither awake nor transferring.
                         bool entered = worker.EnterStandby();
                         if (entered)
@@ -370,7 +369,7 @@ namespace AutoCopyService
                             return CreateResponse(new { status = "ok", message = "Service already in standby." });
                         }
 
-                    case "shutdown":
+                    case ComandiBackend.Shutdown:
                         // UserInteractive is false under a Windows service, so shutdown only takes
                         // effect when the backend runs as a console process.
                         if (!Environment.UserInteractive)
