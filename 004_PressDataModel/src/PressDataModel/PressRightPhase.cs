@@ -788,7 +788,7 @@ namespace PressDataModel
         /// Stores value as the X word of point index in the lower band, at the same address that
         /// GetBandInfX(index) reads.
         /// </summary>
-        public void GetBandInfX(int index, ushort value)
+        public void SetBandInfX(int index, ushort value)
         {
             int relativeAddress = 1 + index * 4;
             int absoluteAddress = Parameters.GetAddress(NomeBasePuntiBordoInf) + relativeAddress;
@@ -806,7 +806,7 @@ namespace PressDataModel
         /// <summary>
         /// Stores the Y word that GetBandInfY(index) reads back.
         /// </summary>
-        public void GetBandInfY(int index, ushort value)
+        public void SetBandInfY(int index, ushort value)
         {
             int relativeAddress = 1 + index * 4 + 2;
             int absoluteAddress = Parameters.GetAddress(NomeBasePuntiBordoInf) + relativeAddress;
@@ -826,7 +826,7 @@ namespace PressDataModel
         /// <summary>
         /// Stores the X word that GetBandSupX(index) reads back.
         /// </summary>
-        public void GetBandSupX(int index, ushort value)
+        public void SetBandSupX(int index, ushort value)
         {
             int relativeAddress = 1 + index * 4;
             int absoluteAddress = Parameters.GetAddress(NomeBasePuntiBordoSup) + relativeAddress;
@@ -846,7 +846,7 @@ namespace PressDataModel
         /// <summary>
         /// Stores the Y word that GetBandSupY(index) reads back.
         /// </summary>
-        public void GetBandSupY(int index, ushort value)
+        public void SetBandSupY(int index, ushort value)
         {
             int relativeAddress = 1 + index * 4 + 2;
             int absoluteAddress = Parameters.GetAddress(NomeBasePuntiBordoSup) + relativeAddress;
@@ -989,13 +989,13 @@ namespace PressDataModel
             Parameters = new ParameterCollection(FirmwareInfo.DecodeString, FirmwareInfo.EncodeString, CreaListaVecchiNomi());
 
             // Scale factors by kind: k1 force, k2 position, k3 auxiliary, k4 speed and k5 time.
-            // progetto is a fixed factor of 100, used only for ForceFeedbackGain.
+            // gainScale is a fixed factor of 100, used only for ForceFeedbackGain.
             double k1 = scaleInfo.ScaleForce;
             double k2 = scaleInfo.ScalePosition;
             double k3 = scaleInfo.ScaleAuxiliary;
             double k4 = scaleInfo.ScaleSpeed;
             double k5 = scaleInfo.ScaleTime;
-            double progetto = 100;
+            double gainScale = 100;
 
             // Tests bit phaseNumber of the job mask. Phase 0 tests value 1 and phase 3 tests value
             // 8.
@@ -1088,26 +1088,26 @@ namespace PressDataModel
             Parameters.Add(ParameterTypes.UInt16Scaled("StopDelay", 52, k5));
             // All twenty reject options share address 54 and differ only by bit number, 4 to 23.
             // The next field starts at 66, which leaves 12 bytes for this block.
-            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedAborted", 54, 9));
-            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedUserStop", 54, 8));
-            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedTimeout", 54, 10));
-            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedTestSignal1", 54, 13));
-            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedTestSignal2", 54, 22));
-            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedTestSignal3", 54, 23));
-            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedForceHigh", 54, 4));
-            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedForceLow", 54, 5));
-            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedPositionHigh", 54, 16));
-            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedPositionLow", 54, 17));
-            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedContactHigh", 54, 18));
-            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedContactLow", 54, 19));
-            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedUpperLimit", 54, 7));
-            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedLowerLimit", 54, 6));
-            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedAuxiliaryHigh", 54, 11));
-            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedAuxiliaryLow", 54, 12));
-            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedCheckPointHigh", 54, 20));
-            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedCheckPointLow", 54, 21));
-            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedSpeedHigh", 54, 14));
-            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedSpeedLow", 54, 15));
+            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedAborted", 54, (int)RejectedType.fcsESTERNO));
+            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedUserStop", 54, (int)RejectedType.fcsOPERATORE));
+            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedTimeout", 54, (int)RejectedType.fcsMEMORIA));
+            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedTestSignal1", 54, (int)RejectedType.fcsCONTROLLO1));
+            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedTestSignal2", 54, (int)RejectedType.fcsCONTROLLO2));
+            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedTestSignal3", 54, (int)RejectedType.fcsCONTROLLO3));
+            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedForceHigh", 54, (int)RejectedType.fcsFMAX));
+            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedForceLow", 54, (int)RejectedType.fcsNOFMIN));
+            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedPositionHigh", 54, (int)RejectedType.fcsQMAX));
+            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedPositionLow", 54, (int)RejectedType.fcsNOQMIN));
+            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedContactHigh", 54, (int)RejectedType.fcsQZMAX));
+            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedContactLow", 54, (int)RejectedType.fcsNOQZMIN));
+            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedUpperLimit", 54, (int)RejectedType.fcsBORDOSUP));
+            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedLowerLimit", 54, (int)RejectedType.fcsBORDOINF));
+            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedAuxiliaryHigh", 54, (int)RejectedType.fcsSUPPHIGH));
+            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedAuxiliaryLow", 54, (int)RejectedType.fcsSUPPLOW));
+            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedCheckPointHigh", 54, (int)RejectedType.fcsCHKPNTHIGH));
+            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedCheckPointLow", 54, (int)RejectedType.fcsCHKPNTLOW));
+            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedSpeedHigh", 54, (int)RejectedType.fcsSPEEDHIGH));
+            Parameters.Add(RejectedOptions.RejectedOptionsParam("OptionsRejectedSpeedLow", 54, (int)RejectedType.fcsSPEEDLOW));
 
             Parameters.Add(ParameterTypes.UInt8("NumberOfRepeats", 66));
             Parameters.Add(ParameterTypes.UInt8("Test2Options", 67));
@@ -1131,7 +1131,7 @@ namespace PressDataModel
                     Parameters.Add(ParameterTypes.UInt8("ToolNumber3", address + 8));
                     Parameters.Add(ParameterTypes.UInt8("ChannelsOff", address + 9));
                     // A single byte read with the fixed factor of 100.
-                    Parameters.Add(ParameterTypes.UInt8Scaled("ForceFeedbackGain", address + 10, progetto));
+                    Parameters.Add(ParameterTypes.UInt8Scaled("ForceFeedbackGain", address + 10, gainScale));
                 }
                 // After this step, address is 81 when the block is present and still 69 otherwise.
                 address += 12;
@@ -1252,10 +1252,9 @@ namespace PressDataModel
             // Worked total for Extensions 0x4F, an electric press and five 9-byte checkpoints: 69,
             // +12 gives 81, +1 gives 82, +20 gives 102, +8 gives 110, +45 gives 155, +61 gives
             // 216, +61 gives 277.
-            int finalAddress = address;
 
             // Minimum buffer size
-            Parameters.BufferMinSize = finalAddress;
+            Parameters.BufferMinSize = address;
 
             // We can now efficiently assign the buffer values
             if (buffer != null)
@@ -1274,7 +1273,7 @@ namespace PressDataModel
         private Dictionary<string, string[]> CreaListaVecchiNomi()
         {
             // per nome in config: entry con i vecchi nomi
-            Dictionary<string, string[]> NameAndOldNames = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase)
+            return new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase)
             {
                 {nameof(PhaseName), new string [] { "NomeFase" } },
                 { nameof(Enabled), new string [] { "FaseAbilitata" } },
@@ -1319,8 +1318,6 @@ namespace PressDataModel
 
                 { nameof(PressRightJob.JobName), new string [] { "Nome" } }
             };
-
-            return NameAndOldNames;
         }
 
         #endregion
@@ -1482,9 +1479,7 @@ namespace PressDataModel
             // CheckPointData, matching the composite entry registered in the checkpoint loop.
             string nomeParam = NomeBaseCheckPoint + ( index + 1 ).ToString();
 
-            var cpVal = Parameters.GetParameterValue( nomeParam );
-
-            return CheckPointData.FromParameterValue( cpVal );
+            return CheckPointData.FromParameterValue( Parameters.GetParameterValue( nomeParam ) );
         }
     }
 }
