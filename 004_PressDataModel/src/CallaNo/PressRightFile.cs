@@ -84,10 +84,10 @@ namespace CallaNo
             List<string> stringaLinee = new List<string>();
             stringaLinee.Add("[LAVORO]");
             // leggo ogni singolo elemento e lo memorizzo come stringa
-            foreach (var ch in Job.Parameters)
+            foreach (var p in Job.Parameters)
             {
-                string nome = ch.Name;
-                object o = Job.Parameters.GetParameterValue(ch);
+                string nome = p.Name;
+                object o = Job.Parameters.GetParameterValue(p);
                 stringaLinee.Add($"{nome} = {o}");
             }
             // WriteAllLines replaces any existing file, and Encoding.UTF8 writes a byte-order mark
@@ -113,7 +113,7 @@ namespace CallaNo
             // The job parameters come first under [JOB], followed by one section for each phase.
             stringaLinee.Add("[JOB]");
 
-            foreach (var ch in Job.Parameters)
+            foreach (var p in Job.Parameters)
             {
                 object valoreObj;
 
@@ -121,14 +121,14 @@ namespace CallaNo
                 // of the export still completes.
                 try
                 {
-                    valoreObj = Job.Parameters.GetParameterValue(ch);
+                    valoreObj = Job.Parameters.GetParameterValue(p);
                 }
                 catch (Exception ex)
                 {
                     valoreObj = "<errore: " + ex.Message + ">";
                 }
 
-                stringaLinee.Add(OutputString(ch.Name, valoreObj));
+                stringaLinee.Add(OutputString(p.Name, valoreObj));
             }
 
             for (int i = 0; i < Job.PhaseList.Count; i++)
@@ -137,20 +137,20 @@ namespace CallaNo
                 // Sections are numbered from the phase's list index, so the first phase is written
                 // as [PHASE0].
                 stringaLinee.Add($"[PHASE{i}]");
-                foreach (var ch in phase.Parameters)
+                foreach (var p in phase.Parameters)
                 {
                     object valoreObj;
 
                     try
                     {
-                        valoreObj = phase.Parameters.GetParameterValue(ch);
+                        valoreObj = phase.Parameters.GetParameterValue(p);
                     }
                     catch (Exception ex)
                     {
                         valoreObj = "<errore: " + ex.Message + ">";
                     }
 
-                    stringaLinee.Add(OutputString(ch.Name, valoreObj));
+                    stringaLinee.Add(OutputString(p.Name, valoreObj));
                 }
             }
 
@@ -345,24 +345,22 @@ namespace CallaNo
                     }
 
 
-                    // This local variable hides the field of the same name, which is why the field
-                    // is reached through this.stationJob below.
-                    PressRightJob stationJob;
+                    PressRightJob job;
                     // The job is built from the merged section when one exists. Otherwise it uses
                     // the INFO parameters, or an empty set when there is no INFO either.
                     if (section != null)
                     {
                         section.Name = "MAIN";
-                        stationJob = new PressRightJob(section.Parameters);
+                        job = new PressRightJob(section.Parameters);
                     }
                     else
                     {
                         if (INFO != null)
                         {
-                            stationJob = new PressRightJob(INFO.Parameters);
+                            job = new PressRightJob(INFO.Parameters);
                         }
                         else
-                            stationJob = new PressRightJob(new Dictionary<string, string>());
+                            job = new PressRightJob(new Dictionary<string, string>());
                     }
 
                     // Up to 16 phases are read (FASE1 to FASE16, or FASE1L1 and so on per
@@ -396,20 +394,20 @@ namespace CallaNo
                             IniSection limitSection = TrovaSezioneConNome(ini, sectionName);
                             sectionOfThePhase.AddSection(limitSection);
 
-                            if (stationJob == null)
+                            if (job == null)
                             {
                                 if (INFO != null)
                                 {
-                                    stationJob = new PressRightJob(INFO.Parameters);
+                                    job = new PressRightJob(INFO.Parameters);
                                 }
                                 else
-                                    stationJob = new PressRightJob(new Dictionary<string, string>());
+                                    job = new PressRightJob(new Dictionary<string, string>());
                             }
-                            stationJob.PhaseList.Add(new PressRightPhase(sectionOfThePhase.Parameters, stationJob, i));
+                            job.PhaseList.Add(new PressRightPhase(sectionOfThePhase.Parameters, job, i));
                         }
                     }
 
-                    this.stationJob.Add(stationJob);
+                    stationJob.Add(job);
 
                     station++;
                 }
@@ -417,19 +415,17 @@ namespace CallaNo
 
                 // Curve sections are not tied to a station. Each one is merged with the INFO
                 // parameters.
-                IniSection OPTIONSCurve = INFO;
-
-                int dove = 0;
+                int curveIndex = 0;
                 // Reads CURVA1, CURVA2 and so on, stopping at the first missing number, so a gap
                 // hides any later curves.
                 while (true)
                 {
-                    sectionName = $"CURVA{dove + 1}";
+                    sectionName = $"CURVA{curveIndex + 1}";
                     IniSection sectionOfTheCurve = TrovaSezioneConNome(ini, sectionName);
                     if (sectionOfTheCurve == null)
                         break;
 
-                    sectionOfTheCurve.Name = $"CURVE{dove + 1}";
+                    sectionOfTheCurve.Name = $"CURVE{curveIndex + 1}";
 
                     // news 2020.01.23 there can be wrong values on this parameter (==1)
                     if (sectionOfTheCurve.Parameters.TryGetValue("TipoFase", out s) && int.TryParse(s, out int n))
@@ -453,7 +449,7 @@ namespace CallaNo
                     // Curves, cleared above, is created only when a curve section exists, so it
                     // stays null for a text file without curves.
                     if (this.Curves == null) this.Curves = new List<PressRightCurveSingleChanel>();
-                    sectionOfTheCurve.AddSection(OPTIONSCurve);
+                    sectionOfTheCurve.AddSection(INFO);
                     // A curve from a text file always maps to channel 0 of its own multi-channel
                     // curve.
                     int channel = 0; // 0 based
@@ -472,7 +468,7 @@ namespace CallaNo
                         singleCurve.NuovoPunto(i, sectionOfTheCurve.CurvaX[i], sectionOfTheCurve.CurvaY[i]);
                     }
 
-                    dove++;
+                    curveIndex++;
                 }
 
 
@@ -621,8 +617,6 @@ namespace CallaNo
             // job.
             FileInfo = new PressRightJobBinFileInfo(buffer, start);
             size = 0;
-            PressRightFirmwareInfo f = FileInfo.basicInfo;
-            ScaleInfo s = FileInfo.scaleInfo;
 
             if (FileInfo.Size < 1)
                 throw new PressRightFileException(AlfaErrorType.WrongFileStructure);
@@ -637,7 +631,7 @@ namespace CallaNo
             // A binary file always holds a single job, which replaces any list from an earlier
             // load.
             stationJob = new List<PressRightJob>();
-            stationJob.Add(new PressRightJob(f, s, FileInfo.DeviceName));
+            stationJob.Add(new PressRightJob(FileInfo.basicInfo, FileInfo.scaleInfo, FileInfo.DeviceName));
 
             // The job works out its own data length from the bytes after the header, and that
             // length is checked before the copy.

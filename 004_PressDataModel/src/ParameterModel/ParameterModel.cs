@@ -148,7 +148,7 @@ namespace ParameterModel
                 bitCount: 8,
                 address: address,
                 convertFromBuffer: buffer => buffer[address] / scale,
-                convertToBuffer: (val, buffer) => { byte shortVal = (byte)((double)val * scale); buffer[address] = shortVal; }
+                convertToBuffer: (val, buffer) => { byte byteVal = (byte)((double)val * scale); buffer[address] = byteVal; }
             );
         }
 
@@ -988,8 +988,7 @@ namespace ParameterModel
         /// </summary>
         public T Get<T>(string paramName)
         {
-            var val = GetParameterValue(paramName);
-            return (T)val;
+            return (T)GetParameterValue(paramName);
         }
 
 

@@ -125,7 +125,7 @@ namespace PressDataModel
         /// <param name="buffer">Buffer di origine.</param>
         /// <param name="start">Posizione di inizio da cui leggere.</param>
         /// <returns>Un oggetto InfoSingolaCurva con i valori letti.</returns>
-        private InfoSingolaCurva WriteInfoFaseCurveToFile(byte[] buffer, int start)
+        private InfoSingolaCurva LeggiInfoFaseCurva(byte[] buffer, int start)
         {
             // Reads the header into a new instance that is returned; the object the method is
             // called on is left unchanged.

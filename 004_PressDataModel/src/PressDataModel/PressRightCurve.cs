@@ -341,9 +341,7 @@ namespace PressDataModel {
             Parameters.Add(ParameterTypes.UInt16("Size", OffsetPunti - 2));
 
 
-            int mBufferMinSize = 0;
-
-            Parameters.BufferMinSize = mBufferMinSize;
+            Parameters.BufferMinSize = 0;
         }
 
 

@@ -170,7 +170,7 @@ namespace PressDataModel
         /// </summary>
         /// <param name="buffer">Buffer di origine.</param>
         /// <param name="start">Posizione di inizio da cui leggere.</param>
-        public void WriteInfoFaseCurveToFile(byte[] buffer, int start)
+        public void LeggiInfoFaseCurva(byte[] buffer, int start)
         {
             InfoSingolaCurva intestazione = new InfoSingolaCurva();
             intestazione.phaseNumber = buffer[start];

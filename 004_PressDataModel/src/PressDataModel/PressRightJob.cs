@@ -216,8 +216,8 @@ namespace PressDataModel
             {
                 // The information text starts one byte after the end of the job name: with
                 // MaxLenJobName 20 it starts at 53 + 20 + 1 = 74.
-                int length = 53 + this.FirmwareInfo.MaxLenJobName + 1;
-                this.Parameters.Add(this.Parameters.CustomString(this.PNames("Informations"), length, this.FirmwareInfo.MaxLenJobInfo));
+                int offset = 53 + this.FirmwareInfo.MaxLenJobName + 1;
+                this.Parameters.Add(this.Parameters.CustomString(this.PNames("Informations"), offset, this.FirmwareInfo.MaxLenJobInfo));
             }
             // Each job code takes MaxLenJobCode bytes plus one, under two names: JobCode with the
             // loop index, and Codice with the index plus one. With OffsetJobCodes 100 and
@@ -320,13 +320,13 @@ namespace PressDataModel
             }
             this.Number = jobNumber;
             this.PhaseList.Clear();
-            int num = this.CalcolateMaxNumOfPhases(jobBuffer, 0);
-            for (int i = 0; i < num; i++)
+            int phaseCount = this.CalcolateMaxNumOfPhases(jobBuffer, 0);
+            for (int i = 0; i < phaseCount; i++)
             {
-                byte[] array = new byte[this.FirmwareInfo.DimPhase];
-                Array.Copy(jobBuffer, this.FirmwareInfo.DimJobHead + this.FirmwareInfo.DimPhase * i, array, 0, this.FirmwareInfo.DimPhase);
-                PressRightPhase item = new PressRightPhase(this.FirmwareInfo, this.ScaleInfo, this, i, array);
-                this.PhaseList.Add(item);
+                byte[] phaseBuffer = new byte[this.FirmwareInfo.DimPhase];
+                Array.Copy(jobBuffer, this.FirmwareInfo.DimJobHead + this.FirmwareInfo.DimPhase * i, phaseBuffer, 0, this.FirmwareInfo.DimPhase);
+                PressRightPhase phase = new PressRightPhase(this.FirmwareInfo, this.ScaleInfo, this, i, phaseBuffer);
+                this.PhaseList.Add(phase);
             }
             return true;
         }
@@ -408,9 +408,9 @@ namespace PressDataModel
             if (this.PhaseEnabled(phase))
             {
                 // A channel is enabled unless its bit is set in the phase's ChannelsOff mask.
-                byte b = (byte)(1 << channel - 1);
-                byte b2 = (byte)~GetFase(phase).ChannelsOff;
-                return (b2 & b) != 0;
+                byte channelBit = (byte)(1 << channel - 1);
+                byte channelsOn = (byte)~GetFase(phase).ChannelsOff;
+                return (channelsOn & channelBit) != 0;
             }
             return false;
         }
@@ -456,7 +456,7 @@ namespace PressDataModel
             {
                 throw new Exception("Wrong phase number");
             }
-            return (ushort)((int)this.FirmwareInfo.DimJobHead + (int)this.FirmwareInfo.DimPhase * (phase - 1));
+            return (ushort)(this.FirmwareInfo.DimJobHead + this.FirmwareInfo.DimPhase * (phase - 1));
         }
         /// <summary>
         /// Updates the field and calls Parameters.SetValue only when the value differs, so an

@@ -100,9 +100,7 @@ namespace PressDataModel {
         {
             get
             {
-                double umScale = 10;
-
-                return umScale;
+                return 10;
             }
         }
 
@@ -110,9 +108,7 @@ namespace PressDataModel {
         {
             get
             {
-                double umScale = 10;
-
-                return umScale;
+                return 10;
             }
         }
     }

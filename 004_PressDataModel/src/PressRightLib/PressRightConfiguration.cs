@@ -904,9 +904,9 @@ namespace PressRightLib
         private string GetProgramVersion()
         {
             /*Scopo: ritornare la versione del programma principale*/
-            Assembly thisAssembly = Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly();
-            Version assemblyVersion = thisAssembly.GetName().Version;
-            string assemblyName = thisAssembly.GetName().Name;
+            Assembly programAssembly = Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly();
+            Version assemblyVersion = programAssembly.GetName().Version;
+            string assemblyName = programAssembly.GetName().Name;
             return $"{assemblyName} v{assemblyVersion}";
         }
 
