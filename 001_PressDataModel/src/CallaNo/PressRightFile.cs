@@ -196,13 +196,13 @@ namespace CallaNo
                 throw new PressRightFileException(AlfaErrorType.WrongFileName);
             }
 
-            bool BinPrv = ext.Equals(".prv", StringComparison.OrdinalIgnoreCase);
-            bool BinCurv = ext.Equals(".qpr", StringComparison.OrdinalIgnoreCase);
+            bool prenditutto = ext.Equals(".prv", StringComparison.OrdinalIgnoreCase);
+            bool soloConf = ext.Equals(".qpr", StringComparison.OrdinalIgnoreCase);
 
             if (!File.Exists(fileName))
                 throw new PressRightFileException(AlfaErrorType.FileNotFound);
 
-            if (!BinPrv && !BinCurv)
+            if (!prenditutto && !soloConf)
                 return;
 
             byte[] buffer;
@@ -237,9 +237,9 @@ namespace CallaNo
             {
                 // Job & basic info
                 int size;
-                if (BinCurv)
+                if (soloConf)
                     AssignBufferJob(buffer, istart, out size);
-                if (BinPrv)
+                if (prenditutto)
                     AssignBufferPrv(buffer, istart, out size);
             }
             else
@@ -257,7 +257,7 @@ namespace CallaNo
         /// </summary>
         void CaricaFileWinScope6(String fileName, bool machinesAllowed = true)
         {
-            string parameterName;
+            string sectionName;
             String s;
 
             // leggo Punti Curva da file ini
@@ -267,9 +267,9 @@ namespace CallaNo
             // Stays 0 when no valid NumeroStazioni is found, and 0 selects the unsuffixed
             // single-station section names.
             int stations = 0;
-            List<IniSection> al = LeggiIniWinScope(fileName);
+            List<IniSection> ini = LeggiIniWinScope(fileName);
 
-            IniSection? mac = TrovaSezioneConNome(al, "MACCHINA");
+            IniSection? mac = TrovaSezioneConNome(ini, "MACCHINA");
             if (mac != null)
             {
                 mac.Parameters.TryGetValue("NumeroStazioni", out s);
@@ -282,23 +282,23 @@ namespace CallaNo
             // In INFO, Nome is renamed to PartNumber unless PartNumber already exists, and a
             // NumeroStazioni here overrides the one from MACCHINA. Only when INFO has no station
             // count does the presence of Source mark the file as a configuration export.
-            IniSection? mac1 = TrovaSezioneConNome(al, "INFO");
-            if (mac1 != null)
+            IniSection? INFO = TrovaSezioneConNome(ini, "INFO");
+            if (INFO != null)
             {
-                if (mac1.Parameters.TryGetValue("Nome", out s))
+                if (INFO.Parameters.TryGetValue("Nome", out s))
                 {
-                    if (!mac1.Parameters.ContainsKey("PartNumber"))
-                        mac1.Parameters["PartNumber"] = s;
-                    mac1.Parameters.Remove("Nome");
+                    if (!INFO.Parameters.ContainsKey("PartNumber"))
+                        INFO.Parameters["PartNumber"] = s;
+                    INFO.Parameters.Remove("Nome");
                 }
-                if (mac1.Parameters.TryGetValue("NumeroStazioni", out s))
+                if (INFO.Parameters.TryGetValue("NumeroStazioni", out s))
                 {
                     if (Int32.TryParse(s, out int n))
                     {
                         stations = n;
                     }
                 }
-                else if (mac1.Parameters.TryGetValue("Source", out s))
+                else if (INFO.Parameters.TryGetValue("Source", out s))
                 {
                     isConfiguration = true;
                 }
@@ -317,52 +317,50 @@ namespace CallaNo
                 do
                 {
                     if (stations > 0)
-                        parameterName = $"LAVORO{ iStation + 1 }";
+                        sectionName = $"LAVORO{ iStation + 1 }";
                     else
-                        parameterName = $"LAVORO";
+                        sectionName = $"LAVORO";
 
-                    IniSection? generali1 = TrovaSezioneConNome(al, parameterName);
+                    IniSection? section = TrovaSezioneConNome(ini, sectionName);
 
                     if (stations > 0)
-                        parameterName = $"OPZIONI{ iStation + 1 }";
+                        sectionName = $"OPZIONI{ iStation + 1 }";
                     else
-                        parameterName = $"OPZIONI";
-                    IniSection? opzioni1 = TrovaSezioneConNome(al, parameterName);
+                        sectionName = $"OPZIONI";
+                    IniSection? opzioni1 = TrovaSezioneConNome(ini, sectionName);
                     // Options are merged into the job section, and an empty section is created if
                     // the job section is missing; GENERALI is merged the same way, but only in
                     // single-station files.
                     if (opzioni1 != null)
                     {
-                        if (generali1 == null)
-                            generali1 = new IniSection();
-                        generali1.AddSection(opzioni1);
+                        if (section == null)
+                            section = new IniSection();
+                        section.AddSection(opzioni1);
                     }
 
                     if (stations == 0)
                     {
-                        IniSection? generali = TrovaSezioneConNome(al, "GENERALI");
+                        IniSection? generali = TrovaSezioneConNome(ini, "GENERALI");
                         if (generali != null)
                         {
-                            if (generali1 == null)
-                                generali1 = new IniSection();
-                            generali1.AddSection(generali);
+                            if (section == null)
+                                section = new IniSection();
+                            section.AddSection(generali);
                         }
                     }
 
                     // Job parameters come from the merged section if there is one, otherwise from
                     // INFO, otherwise from an empty dictionary.
-                    PressRightJob? handleJob;
-                    if (generali1 != null)
+                    PressRightJob? job;
+                    if (section != null)
                     {
-                        generali1.Name = "MAIN";
-                        handleJob = new PressRightJob(generali1.Parameters);
+                        section.Name = "MAIN";
+                        job = new PressRightJob(section.Parameters);
                     }
-                    else if (mac1 != null)
-                        handleJob = new PressRightJob(mac1.Parameters);
+                    else if (INFO != null)
+                        job = new PressRightJob(INFO.Parameters);
                     else
-                        handleJob = new PressRightJob(new Dictionary<String, String>());
-
-                    var job = handleJob;
+                        job = new PressRightJob(new Dictionary<String, String>());
 
 
                     // Phases 1 to 16 are probed by name, and missing ones are skipped; the
@@ -372,10 +370,10 @@ namespace CallaNo
                     {
 
                         if (stations > 0)
-                            parameterName = $"FASE{ j + 1 }L{ iStation + 1 }";
+                            sectionName = $"FASE{ j + 1 }L{ iStation + 1 }";
                         else
-                            parameterName = $"FASE{j + 1}";
-                        IniSection? fase = TrovaSezioneConNome(al, parameterName);
+                            sectionName = $"FASE{j + 1}";
+                        IniSection? fase = TrovaSezioneConNome(ini, sectionName);
                         if (fase != null)
                         {
                             fase.Name = $"PHASE{j + 1}";
@@ -390,19 +388,19 @@ namespace CallaNo
                                 }
 
                             if (stations > 0)
-                                parameterName = $"FASCIA{ j + 1 }L{ iStation + 1 }";
+                                sectionName = $"FASCIA{ j + 1 }L{ iStation + 1 }";
                             else
-                                parameterName = $"FASCIA{j + 1}";
+                                sectionName = $"FASCIA{j + 1}";
 
                             // The limit band with the same phase and station numbers is merged
                             // into the phase parameters.
-                            IniSection? fascia = TrovaSezioneConNome(al, parameterName);
+                            IniSection? fascia = TrovaSezioneConNome(ini, sectionName);
                             fase.AddSection(fascia);
 
                             if (job == null)
                             {
-                                if (mac1 != null)
-                                    job = new PressRightJob(mac1.Parameters);
+                                if (INFO != null)
+                                    job = new PressRightJob(INFO.Parameters);
                                 else
                                     job = new PressRightJob(new Dictionary<String, String>());
                             }
@@ -420,19 +418,17 @@ namespace CallaNo
                 // Curves are read as CURVA1, CURVA2 and so on, stopping at the first missing
                 // number, so a gap hides every later curve. The INFO section is merged into each
                 // one.
-                IniSection generaliCurve = mac1;
-
-                int h = 0;
-                for (; ; h++)
+                int curveIndex = 0;
+                for (; ; curveIndex++)
                 {
                     IniSection? curva;
-                    parameterName = $"CURVA{h + 1}";
+                    sectionName = $"CURVA{curveIndex + 1}";
 
-                    curva = TrovaSezioneConNome(al, parameterName);
+                    curva = TrovaSezioneConNome(ini, sectionName);
                     if (curva == null)
                         break;
 
-                    curva.Name = $"CURVE{h + 1}";
+                    curva.Name = $"CURVE{curveIndex + 1}";
                     if (curva.Parameters.TryGetValue("TipoFase", out s))
                         if (Int32.TryParse(s, out int np))
                         {
@@ -451,18 +447,18 @@ namespace CallaNo
                     if (Curves == null)
                         Curves = new List<PressRightCurveSingleChanel>();
 
-                    curva.AddSection(generaliCurve);
+                    curva.AddSection(INFO);
 
                     // CurvaX and CurvaY are filled in pairs by LeggiIniWinScope, so indexing
                     // CurvaY up to the count of CurvaX stays in range.
                     int canale = 0;
                     Curves.Add(new PressRightCurveSingleChanel(new PressRightCurve(curva.Parameters), canale));
                     var newCurve = Curves[Curves.Count - 1];
-                    int np2 = curva.CurvaX.Count;
+                    int count = curva.CurvaX.Count;
 
-                    newCurve.InitArrayPunti(np2);
+                    newCurve.InitArrayPunti(count);
 
-                    for (int ip = 0; ip < np2; ip++)
+                    for (int ip = 0; ip < count; ip++)
                     {
                         newCurve.NuovoPunto(ip, curva.CurvaX[ip], curva.CurvaY[ip]);
                     }
@@ -472,7 +468,7 @@ namespace CallaNo
             {
                 // A configuration export sets only Configuration; stationJob and Curves keep
                 // whatever they held before.
-                Configuration = new PressRightLib.PressRightConfiguration(mac1.Parameters);
+                Configuration = new PressRightLib.PressRightConfiguration(INFO.Parameters);
             }
 
 
@@ -536,22 +532,22 @@ namespace CallaNo
         /// </summary>
         void AssignBufferPrv(byte[] buffer, int start, out int size1)
         {
-            PressRightCurveBinFileInfo firFileInfo = new PressRightCurveBinFileInfo(buffer, start);
-            size1 = start + firFileInfo.Size;
+            PressRightCurveBinFileInfo info = new PressRightCurveBinFileInfo(buffer, start);
+            size1 = start + info.Size;
 
-            if (firFileInfo.Size < 1)
+            if (info.Size < 1)
                 throw new PressRightFileException(AlfaErrorType.WrongFileStructure);
 
-            SinglePhase = firFileInfo.FaseSingola > 0;
+            SinglePhase = info.FaseSingola > 0;
 
 
             AssignBufferJob(buffer, size1 + 1, out int size2);
 
             // These length limits from the .prv header overwrite the values AssignBufferJob placed
             // in basicInfo, so this step must follow that call.
-            FileInfo.basicInfo.MaxLenOrderName = firFileInfo.MaxLenOrderName;
-            FileInfo.basicInfo.MaxLenPartNumber = firFileInfo.MaxLenPartNumber;
-            FileInfo.basicInfo.MaxLenUserName = firFileInfo.MaxLenUserName;
+            FileInfo.basicInfo.MaxLenOrderName = info.MaxLenOrderName;
+            FileInfo.basicInfo.MaxLenPartNumber = info.MaxLenPartNumber;
+            FileInfo.basicInfo.MaxLenUserName = info.MaxLenUserName;
 
             // dati curve
 
@@ -563,11 +559,11 @@ namespace CallaNo
             // MaxNumOfPhases are scanned. Bit iFase-1 of maskFasiAbilitate enables a phase, and
             // disabled phases take no bytes, so with mask 0b101 the curves of phases 1 and 3 lie
             // back to back.
-            int iFase = firFileInfo.FaseSingola;
+            int iFase = info.FaseSingola;
             if (iFase == 0) iFase = 1;
             do
             {
-                if ((firFileInfo.maskFasiAbilitate & (1 << (int)(iFase - 1))) != 0)
+                if ((info.maskFasiAbilitate & (1 << (iFase - 1))) != 0)
                 {
 
                     int istart = size1;
@@ -594,7 +590,7 @@ namespace CallaNo
                     // PressRightCurve. A mask of 0b110, for example, adds channels 1 and 2.
                     for (int iCh = 0; iCh < CurveBasicInfo.numMaxCanaliOn; iCh++)
                     {
-                        if ((firFileInfo.PhaseChannelsMask[iFase - 1] & (1 << iCh)) != 0)
+                        if ((info.PhaseChannelsMask[iFase - 1] & (1 << iCh)) != 0)
                         {
                             PressRightCurveSingleChanel SingleCurve = new PressRightCurveSingleChanel(Curve, iCh);
                             Curves.Add(SingleCurve);
@@ -603,7 +599,7 @@ namespace CallaNo
 
                 }
 
-                if (firFileInfo.FaseSingola > 0)
+                if (info.FaseSingola > 0)
                     break;
 
                 iFase++;
@@ -635,10 +631,10 @@ namespace CallaNo
 
             // At least 300 bytes must follow the header, otherwise WrongFileStructure is thrown
             // even if the job block itself is shorter.
-            int vs = 300;
-            VerificaIntervallo(buffer, (long)start + FileInfo.Size, vs);
-            byte[] buffer2 = new byte[vs];
-            Array.Copy(buffer, start + FileInfo.Size, buffer2, 0, vs);
+            int len = 300;
+            VerificaIntervallo(buffer, (long)start + FileInfo.Size, len);
+            byte[] buffer2 = new byte[len];
+            Array.Copy(buffer, start + FileInfo.Size, buffer2, 0, len);
 
             // Any earlier station list is replaced by a single job, which Job then refers to.
             stationJob = new List<PressRightJob>();

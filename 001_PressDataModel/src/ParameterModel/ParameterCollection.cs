@@ -121,7 +121,7 @@ namespace ParameterModel
                 }
             }
 
-            // ----- PATCH: skip the update if nothing actually changed --------
+            // Skip the update if nothing actually changed.
             if (legacyNames.TryGetValue(canonical, out var prevArray))
             {
                 // The set was seeded from the old array and can only grow, so an equal count plus
@@ -138,7 +138,6 @@ namespace ParameterModel
                     return false;                  // ← nothing to update
                 }
             }
-            // ----------------------------------------------------------------
 
             // Store back as an array.
             var newArray = new string[set.Count];
@@ -604,7 +603,7 @@ namespace ParameterModel
             {
                 return dt;
             }
-            else if ((rawVal as string) is string s)
+            else if (rawVal is string s)
             {
                 // Format: "yyyyMMdd_HHmmss" (questo è il FORMATO PERSONALIZZATO)
                 if (DateTime.TryParseExact(s, "yyyyMMdd_HHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime parsedDateTime))

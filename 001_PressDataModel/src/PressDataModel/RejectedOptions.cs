@@ -65,12 +65,12 @@ namespace PressDataModel
             uint pass24 = buffer[address + 6] | (uint)(buffer[address + 7] << 8) | (uint)(buffer[address + 8] << 16);
             uint special24 = buffer[address + 9] | (uint)(buffer[address + 10] << 8) | (uint)(buffer[address + 11] << 16);
 
-            bool stop = ((uint)stop24 & mask) != 0;
+            bool immediateStop = ((uint)stop24 & mask) != 0;
             bool noReturn = (return24 & mask) != 0;
-            bool pass = (pass24 & mask) != 0;
-            bool spc = (special24 & mask) != 0;
+            bool askPassword = (pass24 & mask) != 0;
+            bool special = (special24 & mask) != 0;
 
-            return new RejectedOptions(stop, noReturn, pass, spc);
+            return new RejectedOptions(immediateStop, noReturn, askPassword, special);
         }
 
         /// <summary>
@@ -126,12 +126,12 @@ namespace PressDataModel
             if (parts.Length != 4)
                 throw new FormatException("Input string must contain exactly four values.");
 
-            bool a = ParseBool(parts[0]);
-            bool b = ParseBool(parts[1]);
-            bool c = ParseBool(parts[2]);
-            bool d = ParseBool(parts[3]);
+            bool immediateStop = ParseBool(parts[0]);
+            bool noReturn = ParseBool(parts[1]);
+            bool askPassword = ParseBool(parts[2]);
+            bool special = ParseBool(parts[3]);
 
-            return new RejectedOptions(a, b, c, d);
+            return new RejectedOptions(immediateStop, noReturn, askPassword, special);
         }
 
         private static bool ParseBool(string value)
